@@ -1,0 +1,14 @@
+using System;
+using ProtoBuf;
+using SharedClient;
+
+namespace SharedClient
+{
+    [ProtoContract]
+    [Serializable]
+    public class AuthenticationStatus
+    {
+        [ProtoMember(0)]
+        public AuthStatus status { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SharedClient
+
+{
+    public interface ICryptoService
+    {
+        string EncryptData(byte[] data);
+        byte[] DecryptData(string data);
+    }
+}

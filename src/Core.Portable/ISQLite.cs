@@ -1,0 +1,7 @@
+namespace SharedClient
+{
+    public interface ISQLite
+    {
+        SQLite.Net.SQLiteConnection GetConnection();
+    }
+}
