@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using SQLite.Net.Platform.XamarinAndroid;
-using SQLite.Net.Platform.XamarinAndroidN;
 using SQLite.Net.Interop;
 using System.Collections.ObjectModel;
 

@@ -1,0 +1,18 @@
+// Stand-in for SQLite.Net-PCL's mapping attributes (SQLite.Net.Attributes); SQLiteConnection honours them.
+using System;
+
+namespace SQLite.Net.Attributes
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class TableAttribute : Attribute
+    {
+        public TableAttribute(string name) { Name = name; }
+        public string Name { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public class PrimaryKeyAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Property)]
+    public class AutoIncrementAttribute : Attribute { }
+}
