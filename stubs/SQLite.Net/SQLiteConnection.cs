@@ -3,11 +3,12 @@
 using System;
 using System.Linq;
 using System.Reflection;
-using SQLite.Net.Attributes;
 using SQLite.Net.Interop;
 
 namespace SQLite.Net
 {
+    using SQLite.Net.Attributes; // inside, so that sqlite-net's own SQLite.PrimaryKeyAttribute does not hide it
+
     public class SQLiteConnection : global::SQLite.SQLiteConnection
     {
         public SQLiteConnection(ISQLitePlatform platform, string databasePath) : base(databasePath)
