@@ -6,17 +6,14 @@ using Android.Content;
 using Android.OS;
 using Android.Widget;
 using Java.Lang;
-using Java.Net;
 using Android.Support.V4.App;
 using SolleTec.Droid;
 using ZXing;
 using SharedClient;
-using ZXing.Net.Mobile.Android;
 using Android.Locations;
 using Android.Content.PM;
 using Android.Provider;
 using Java.Util;
-using Java.Security;
 using Android.Telephony;
 
 namespace SolleTec.Droid

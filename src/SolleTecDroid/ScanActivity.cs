@@ -20,7 +20,6 @@ using System.Net;
 using Newtonsoft.Json;
 using SharedClient;
 using Autofac;
-using SharedClient.Utilities;
 
 namespace SolleTec.Droid
 {
@@ -413,6 +412,7 @@ namespace SolleTec.Droid
                     break;
                 case QRTypes.Login:
                 case QRTypes.Payment:
+                case QRTypes.Transaction:
                     Intent intentx = new Intent(this, typeof(ConfirmationActivity));
                     intentx.PutExtra("Response", JsonConvert.SerializeObject(resp));
                     intentx.PutExtra("AccountName", resp.UserName);

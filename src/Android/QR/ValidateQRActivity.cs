@@ -5,13 +5,11 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using Newtonsoft.Json;
-using Org.Apache.Http.Impl.Client;
 using SolleTec.Droid;
 using SharedClient;
 using Android.Content.PM;
 using System.Net;
 using Android.Widget;
-using Android.Nfc;
 using Android.Graphics;
 using Java.Lang;
 using Exception = System.Exception;
@@ -24,7 +22,6 @@ using Android.Provider;
 using Android.Util;
 using Android.Hardware;
 using AndroidHUD;
-using Android.Icu.Util;
 using Android.Graphics.Drawables;
 
 namespace SolleTec.Droid
@@ -201,6 +198,7 @@ namespace SolleTec.Droid
                     break;
                 case QRTypes.Login:
                 case QRTypes.Payment:
+                case QRTypes.Transaction:
                     var intent1 = new Intent(this, typeof(ConfirmationActivity));
                     intent1.PutExtra("Response", JsonConvert.SerializeObject(resp));
                     intent1.PutExtra("AccountName", resp.UserName);

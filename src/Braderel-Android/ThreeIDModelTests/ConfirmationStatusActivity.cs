@@ -6,17 +6,11 @@ using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using BankingSharedLayers.Models;
-using BankingSharedLayers;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Android.Support.V4.View;
-using BankingSharedLayers.Implementations;
 using Android.Graphics;
 using Newtonsoft.Json.Linq;
-using ThreeIDModelTests.Adapters;
-using ThreeIDModelTests.APIHelpers;
-using ThreeIDModelTests.Models;
 using Android.Content.PM;
 
 namespace SolleTec.Droid

@@ -21,7 +21,6 @@ using Android.Support.V7.App;
 using Android.Views;
 using System.Security.Cryptography;
 using Daldavik.Security.VisualCryptography;
-using Base32;
 using Xamarin;
 using Android.Runtime;
 using Autofac;
@@ -88,7 +87,7 @@ namespace SolleTec.Droid
                 SharedPrefs.HostURL = "https://www.shares-host.example";
                 SharedPrefs.IsModeSelected = true;
                 builder.Dismiss();
-                RegisterServices();
+                RegisterServices(this);
                 if (SharedPrefs.SharesGenerated && SharedPrefs.DeviceID != null)
                 {
                     StartActivity(typeof(ScanActivity));
@@ -124,7 +123,7 @@ namespace SolleTec.Droid
                     SharedPrefs.HostURL = hostURL.Trim();
                     SharedPrefs.IsModeSelected = true;
                     builder.Dismiss();
-                    RegisterServices();
+                    RegisterServices(this);
                     if (SharedPrefs.SharesGenerated && SharedPrefs.DeviceID != null)
                     {
                         StartActivity(typeof(ScanActivity));
@@ -238,7 +237,7 @@ namespace SolleTec.Droid
             }
         }
 
-        private void RegisterServices()
+        internal static void RegisterServices(Context context)
         {
 
             var builder = new Autofac.ContainerBuilder();
@@ -253,9 +252,9 @@ namespace SolleTec.Droid
             App.Container = builder.Build();
             if (!Insights.IsInitialized)
             {
-                Insights.Initialize("YOUR_INSIGHTS_API_KEY", this.ApplicationContext);
+                Insights.Initialize("YOUR_INSIGHTS_API_KEY", context.ApplicationContext);
             }
-            PushHandlerService.Register(this);
+            PushHandlerService.Register(context);
         }
     }
 }

@@ -11,7 +11,6 @@ using System.IO;
 using AndroidHUD;
 using System.Net;
 using Android.Content;
-using Base32;
 using Daldavik.Security.VisualCryptography;
 using System.Security.Cryptography;
 using ZXing.Mobile;

@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Net;
 using Android;
 using Android.Webkit;
-using SolleTec.Models;
 using Android.Content;
 using RestSharp;
 using AndroidHUD;

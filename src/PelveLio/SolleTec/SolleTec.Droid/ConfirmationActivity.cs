@@ -7,17 +7,15 @@ using System;
 using SharedClient;
 using System.Collections.Generic;
 using System.Net;
-using Xamarin.Insights;
+using Xamarin;
 using System.Linq;
 using zxing_mobile = ZXing.Mobile;
 using ZXing.Mobile;
 using Android.Content.Res;
 using Android.Graphics;
-using Android.Hardware.Camera2;
 using Android.Runtime;
 using Android.Telephony;
 using Android.Views;
-using Android.Views.InputMethods;
 
 
 
