@@ -1,7 +1,7 @@
 // Stand-in for the SolleTec server: the routes SolleTecRestService calls, each taking the Payload the app posts
 // (encrytedData = ASCII bytes of the request's JSON) and answering a Payload whose encrytedData is the JSON of
-// the answer, or an empty body with the status code the app handles; plus the relying party's routes.
-// Run: dotnet run --project stubs/SolleTecServer -- --urls http://127.0.0.1:5080 [--shares DIR] [--codeMinutes 10] [--newUsers false]
+// the answer, or an empty body with the status code the app handles; plus the relying party's route that issues codes.
+// Run: dotnet run --project stubs/SolleTecServer -- --urls http://127.0.0.1:5080 [--shares DIR]
 using System;
 using System.Globalization;
 using System.IO;
@@ -10,14 +10,12 @@ using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
-using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using SharedClient;
 using SolleTecServer;
 
 var app = WebApplication.CreateBuilder(args).Build();
-var state = new State(app.Configuration["shares"], TimeSpan.FromMinutes(app.Configuration.GetValue("codeMinutes", 10.0)),
-                      app.Configuration.GetValue("newUsers", true));
+var state = new State(app.Configuration["shares"]);
 Console.WriteLine("SolleTec server stand-in: shares in " + state.SharesDir);
 
 IResult Answer(object answer) =>
@@ -65,7 +63,6 @@ Post<Newtonsoft.Json.Linq.JToken>(A + "deviceid/create", (r, ctx) =>
     var req = r.Type == Newtonsoft.Json.Linq.JTokenType.String ? new GenerateDeviceRequest { share = r.ToObject<byte[]>() }
                                                                 : r.ToObject<GenerateDeviceRequest>();
     if (req.share == null || req.share.Length == 0) return Fail(500);
-    if (!state.NewUsers) return Fail(404);  // "New Users can not be assigned to this server"
     string id = State.DeviceId(req.share);
     state.Devices[id] = new Device { Id = id, RegId = req.RegId, Version = req.Deviceversion };
     return Answer(id);
@@ -101,8 +98,6 @@ IResult Respond(ConfirmationRequest r, bool approve)
         state.Links.Add(new Link { DeviceId = r.DeviceId, ApplicationId = c.Application, UserName = c.User, AccountName = r.AccountName });
     }
     c.Status = approve ? AuthStatus.Approved : AuthStatus.Denied;
-    c.AnsweredBy = r.DeviceId;
-    c.AccountName = r.AccountName;
     return Answer(true);
 }
 Post<ConfirmationRequest>(A + "solletec/approve", (r, ctx) => Respond(r, true));
@@ -120,13 +115,7 @@ Post<string>(A + "solletec/extract", (uid, ctx) => state.Code(uid) is Code c ? A
 Post<string>(A + "solletec/status", (uid, ctx) =>
     Answer(new AuthenticationStatus { status = state.Code(uid)?.Status ?? AuthStatus.NotFound }));
 
-Post<NotificationStatusInfo>(A + "solletec/notificationstatus", (r, ctx) =>
-{
-    state.Acknowledgements.Add(r.NotificationId);
-    var c = state.Code(r.NotificationId);
-    if (c != null) c.Acknowledged = true;
-    return Answer(c != null);
-});
+Post<NotificationStatusInfo>(A + "solletec/notificationstatus", (r, ctx) => Answer(state.Code(r.NotificationId) != null));
 
 Post<APNSDetails>(A + "pushnotification/create", (r, ctx) =>
 {
@@ -162,10 +151,9 @@ Post<ENoteRequest>(E + "enote/create", (r, ctx) =>
     if (!SecretOk(r.Appid, r.AppSecret)) return Fail(401);
     double amount = double.Parse(r.Amount, CultureInfo.InvariantCulture);
     string id = string.IsNullOrEmpty(r.EnoteId) ? Guid.NewGuid().ToString("N") : r.EnoteId;
-    if (amount <= 0) return Fail(500);
-    if (state.ENotes.ContainsKey(id)) return Fail(409);
     var w = state.Wallet(r.Username);
-    if (w.Active < amount) return Fail(402);
+    if (amount <= 0 || w.Active < amount) return Fail(500);
+    if (state.ENotes.ContainsKey(id)) return Fail(409);
     w.Active -= amount;
     var c = state.Issue(QRTypes.Enote, r.Appid, r.Username, r.QrSecLevel, r.ENotePassword, Money(amount), null, null,
                         r.ClientIp ?? ctx.Connection.RemoteIpAddress?.ToString(),
@@ -212,7 +200,6 @@ Post<ConsumeEdhanRequest>(E + "ConsumeEdhanAmount", (r, ctx) =>
         consumer.Total += r.Amount;
         consumer.Active += r.Amount;
         n.Status = ENoteStatus.Consumed;
-        n.ConsumedBy = r.ConsumerUsername;
         if (state.Code(n.CodeUid) is Code c && c.Status == AuthStatus.Waiting) c.Status = AuthStatus.Approved;
     }
     return Answer(new ConsumeResponse { ConsumerUserName = r.ConsumerUsername, TotalBalance = Money(consumer.Total), ActiveBalance = Money(consumer.Active), status = status });
@@ -260,38 +247,6 @@ app.MapPost("/api/relyingparty/code", async (HttpContext ctx) =>
     }
 });
 
-// The offline code a device shows when it has no network, typed in at the relying party: approves the code
-// when a device that may answer it made that offline code.
-app.MapPost("/api/relyingparty/offline", async (HttpContext ctx) =>
-{
-    var o = JsonConvert.DeserializeObject<OfflineCheck>(await new StreamReader(ctx.Request.Body).ReadToEndAsync());
-    lock (state)
-    {
-        var c = state.Code(o?.Uid);
-        if (c == null || c.Status != AuthStatus.Waiting) return Results.NotFound();
-        string device = string.IsNullOrEmpty(o.OfflineCode) ? null : state.OfflineDevice(c, o.OfflineCode);
-        if (device == null) return Results.Unauthorized();
-        c.Status = AuthStatus.Approved;
-        c.AnsweredBy = device;
-        return Results.Text(device);
-    }
-});
-
-app.MapGet("/api/relyingparty/state", () =>
-{
-    lock (state)
-        return Results.Text(JsonConvert.SerializeObject(new
-        {
-            devices = state.Devices.Values.Select(d => new { d.Id, d.RegId, d.Version, PushToken = d.Push?.DeviceToken, PushUser = d.Push?.Username }),
-            links = state.Links,
-            codes = state.Codes.Values.Select(c => new { c.Uid, Type = c.Type.ToString(), c.Application, c.User, Level = c.Level.ToString(),
-                                                         Status = state.Code(c.Uid).Status.ToString(), c.AnsweredBy, c.AccountName, c.Acknowledged }),
-            wallets = state.Wallets.Select(w => new { User = w.Key, Total = Money(w.Value.Total), Active = Money(w.Value.Active) }),
-            enotes = state.ENotes.Values.Select(n => new { n.Id, n.Owner, Amount = Money(n.Amount), Status = n.Status.ToString(), n.ConsumedBy }),
-            acknowledgements = state.Acknowledgements
-        }, Formatting.Indented), "application/json");
-});
-
 app.Run();
 
 class CodeOrder
@@ -306,10 +261,4 @@ class CodeOrder
     public string Description { get; set; }
     public string Browser { get; set; }
     public string ClientIp { get; set; }
-}
-
-class OfflineCheck
-{
-    public string Uid { get; set; }
-    public string OfflineCode { get; set; }
 }

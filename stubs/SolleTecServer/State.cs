@@ -1,12 +1,11 @@
 // Stand-in for the SolleTec server: its memory (devices, linked accounts, codes, wallets, e-notes,
-// push tokens and acknowledgements) and its work (visual-cryptography shares, device IDs, code texts).
+// push tokens) and its work (visual-cryptography shares, device IDs, code texts).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
-using Daldavik.Security.VisualCryptography;
 using SharedClient;
 using SimpleBase;
 using SkiaSharp;
@@ -29,8 +28,6 @@ namespace SolleTecServer
         public byte[] Bytes;
         public DateTime Expires;
         public AuthStatus Status;
-        public string AnsweredBy, AccountName;
-        public bool Acknowledged;
         public HashSet<string> Unlocked = new HashSet<string>(); // devices that gave a PROTECTED code's password
     }
 
@@ -38,7 +35,7 @@ namespace SolleTecServer
 
     public class ENote
     {
-        public string Id, Owner, Password, ConsumedBy, CodeUid;
+        public string Id, Owner, Password, CodeUid;
         public double Amount;
         public DateTime Expires;
         public ENoteStatus Status = ENoteStatus.Waiting;
@@ -47,22 +44,17 @@ namespace SolleTecServer
     public class State
     {
         public readonly string SharesDir;
-        public readonly TimeSpan CodeLife;
-        public readonly bool NewUsers;
         public readonly Dictionary<string, Device> Devices = new Dictionary<string, Device>();
         public readonly List<Link> Links = new List<Link>();
         public readonly Dictionary<string, Code> Codes = new Dictionary<string, Code>();
         public readonly Dictionary<string, string> AppSecrets = new Dictionary<string, string>();
         public readonly Dictionary<string, Wallet> Wallets = new Dictionary<string, Wallet>();
         public readonly Dictionary<string, ENote> ENotes = new Dictionary<string, ENote>();
-        public readonly List<string> Acknowledgements = new List<string>();
 
-        public State(string sharesDir, TimeSpan codeLife, bool newUsers)
+        public State(string sharesDir)
         {
             SharesDir = sharesDir ?? Directory.CreateTempSubdirectory("solletec-shares-").FullName;
             Directory.CreateDirectory(SharesDir);
-            CodeLife = codeLife;
-            NewUsers = newUsers;
         }
 
         public Device Device(string id) => id != null && Devices.TryGetValue(id, out var d) ? d : null;
@@ -100,7 +92,7 @@ namespace SolleTecServer
                 Level = level, Password = password, Message = message, Domain = domain, Description = description ?? application,
                 ClientIp = clientIp, ClientBrowser = browser ?? "unknown", ServerIp = serverIp,
                 Amount = type == QRTypes.Payment ? parts[0] : type == QRTypes.Transaction ? parts[2] : null,
-                Expires = DateTime.UtcNow + CodeLife, Status = AuthStatus.Waiting
+                Expires = DateTime.UtcNow.AddMinutes(10), Status = AuthStatus.Waiting
             };
             Codes[c.Uid] = c;
             return c;
@@ -127,22 +119,6 @@ namespace SolleTecServer
 
         /// <summary>A new device ID in Base32 (RFC 4648, 16 characters), derived from the share: its SHA-256, first 10 bytes.</summary>
         public static string DeviceId(byte[] share) => Base32.Rfc4648.Encode(SHA256.HashData(share).AsSpan(0, 10), false);
-
-        /// <summary>The relying party's check of an offline code (ScanActivity: Util.EncodeCaptcha of the code's last
-        /// three bytes, reversed, keyed by the device ID): which linked device made it, or null.</summary>
-        public string OfflineDevice(Code c, string offlineCode)
-        {
-            byte[] captcha = Base32.Rfc4648.Decode(offlineCode.Trim().TrimEnd('=').ToUpperInvariant()).ToArray();
-            if (captcha.Length != 6) return null;
-            byte[] expected = { c.Bytes[15], c.Bytes[14], c.Bytes[13] };
-            var shares = new[] { captcha[..3], captcha[3..] };
-            foreach (var d in Devices.Keys.Where(d => c.Type == QRTypes.Activation || Linked(d, c)))
-            {
-                byte[] key = Base32.Rfc4648.Decode(d).ToArray();
-                if (new VCBinary(52).JoinShares(shares, key).SequenceEqual(expected)) return d;
-            }
-            return null;
-        }
 
         /// <summary>Two 2-out-of-2 visual-cryptography shares of the picture (binarized at its mean brightness,
         /// each pixel a 2x2 block of two black and two white subpixels; stacked, black pixels come out all black),
