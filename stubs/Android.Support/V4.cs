@@ -68,11 +68,11 @@ namespace Android.Support.V4.View
         public abstract bool IsViewFromObject(Android.Views.View view, Java.Lang.Object @object);
 
         public virtual Java.Lang.Object InstantiateItem(ViewGroup container, int position) =>
-            throw new Java.Lang.RuntimeException("Required method instantiateItem was not overridden");
+            throw new Java.Lang.UnsupportedOperationException("Required method instantiateItem was not overridden");
 
         // As the support library: the ViewGroup form hands on to the deprecated View form, which a pager
         // adapter must override; neither is implemented here.
         public virtual void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object) =>
-            throw new Java.Lang.RuntimeException("Required method destroyItem was not overridden");
+            throw new Java.Lang.UnsupportedOperationException("Required method destroyItem was not overridden");
     }
 }

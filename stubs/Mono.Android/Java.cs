@@ -65,6 +65,7 @@ namespace Java.Lang
     }
     public class SecurityException : RuntimeException { public SecurityException(string message) : base(message) { } }
     public class IllegalStateException : RuntimeException { public IllegalStateException(string message) : base(message) { } }
+    public class UnsupportedOperationException : RuntimeException { public UnsupportedOperationException(string message) : base(message) { } }
 }
 
 namespace Java.IO

@@ -39,7 +39,6 @@ namespace SolleTec.Droid
 
         public override void DestroyItem(ViewGroup container, int position, Java.Lang.Object objectValue)
         {
-            base.DestroyItem(container, position, objectValue);
             container.RemoveView((AViews.View)(objectValue));
         }
 

@@ -72,7 +72,7 @@ namespace SharedClient
                     {
                         if (_myTransactions == null)
                         {
-                            _myTransactions = new ObservableCollection<Transaction>();
+                            _myTransactions = TransactionList;
                         }
 		                db.Insert(transaction);
 		                _myTransactions.Add(transaction);
