@@ -145,7 +145,7 @@ namespace SolleTec.Droid
 			resultIntent.PutExtra("QRData", strQRInfo);
 			resultIntent.SetFlags(ActivityFlags.ClearTop | ActivityFlags.NewTask);
 
-			PendingIntent resultPendingIntent = PendingIntent.GetActivity(this, 0, resultIntent, PendingIntentFlags.UpdateCurrent);
+			PendingIntent resultPendingIntent = PendingIntent.GetActivity(this, 2, resultIntent, PendingIntentFlags.UpdateCurrent);
 
 			var icLargeImg = 0;
 			Bitmap largeicon;
@@ -201,14 +201,14 @@ namespace SolleTec.Droid
 			resultIntentAccept.PutExtra("ActionFrom", "Approve");
 			resultIntentAccept.PutExtra("QRData", strQRInfo);
 			resultIntentAccept.PutExtra("UserName", responsedata.Username);
-			PendingIntent resultPendingIntentAccept = PendingIntent.GetBroadcast(this, 0, resultIntentAccept, PendingIntentFlags.UpdateCurrent);
+			PendingIntent resultPendingIntentAccept = PendingIntent.GetBroadcast(this, 2, resultIntentAccept, PendingIntentFlags.UpdateCurrent);
 
 			// Decline button intent
 			Intent resultIntentDeny = new Intent(this, typeof(ApproveDenyReceiver));
 			resultIntentDeny.PutExtra("ActionFrom", "Deny");
 			resultIntentDeny.PutExtra("QRData", strQRInfo);
 			resultIntentDeny.PutExtra("UserName", responsedata.Username);
-			PendingIntent resultPendingIntentDeny = PendingIntent.GetBroadcast(this, 1, resultIntentDeny, PendingIntentFlags.UpdateCurrent);
+			PendingIntent resultPendingIntentDeny = PendingIntent.GetBroadcast(this, 3, resultIntentDeny, PendingIntentFlags.UpdateCurrent);
 
 			if (notificationType.Equals("BankingPayment"))
 			{

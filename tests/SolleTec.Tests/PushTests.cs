@@ -1,0 +1,106 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace SolleTec.Tests
+{
+    // Job 15: push registration, messages, their notifications' actions and taps.
+    public class PushTests
+    {
+        static readonly HttpClient http = new HttpClient();
+
+        // The relying party issues a code; the answer's X-Push header is the message for the device's `push`.
+        static (string uid, string push) Code(string type, string message = null)
+        {
+            var body = JsonConvert.SerializeObject(new { type, user = "alice", application = "BankOne", securityLevel = "PUBLIC", message });
+            var answer = http.PostAsync(Server.Url + "/api/relyingparty/code", new StringContent(body, Encoding.UTF8, "application/json")).Result;
+            return (answer.Headers.GetValues("X-Code-Id").Single(), answer.Headers.GetValues("X-Push").Single());
+        }
+
+        static JObject State() => JObject.Parse(http.GetStringAsync(Server.Url + "/api/relyingparty/state").Result);
+        static JToken Of(string uid) => State()["codes"].Single(c => (string)c["Uid"] == uid);
+
+        // A loaded machine may start the app's request after the device settled: give it a few seconds more.
+        static bool Until(Func<bool> done)
+        {
+            for (int i = 0; i < 50 && !done(); i++) System.Threading.Thread.Sleep(100);
+            return done();
+        }
+        static string Status(string uid, string expected) { Until(() => (string)Of(uid)["Status"] == expected); return (string)Of(uid)["Status"]; }
+
+        // An enrolled phone whose account alice at BankOne is linked at the server and kept in its DataLayer.
+        static Phone Linked()
+        {
+            var phone = Phone.Enrolled();
+            var (_, push) = Code("Activation");
+            Assert.True(Server.Call<bool>("/api/authenticator/solletec/approve",
+                new { DeviceId = phone.Pref("DeviceId"), QrData = JObject.Parse(push)["QrData"], AccountName = "Main" }));
+            var account = phone.New("SharedClient.ApplicationAccounts");
+            account.ApplicationId = "BankOne"; account.UserName = "alice"; account.AccountName = "Main";
+            phone.Resolve("SharedClient.DataLayer").AddApplnAccount(account).Wait();
+            return phone;
+        }
+
+        [Fact]
+        public void StartRegistersAndSendsTheIdToTheServer()
+        {
+            using var phone = Phone.Enrolled();
+            string id = phone.Pref("GCMRegisterationId");
+            Assert.StartsWith("APA91b", id);
+            Assert.True(Until(() => id == (string)State()["devices"].Single(d => (string)d["Id"] == phone.Pref("DeviceId"))["PushToken"]));
+        }
+
+        [Fact]
+        public void EachKindOfMessageIsAcknowledgedAndShown()
+        {
+            using var phone = Phone.Enrolled();
+            var cart = Code("Payment", "25.00,TX1");
+            var bank = Code("Transaction", "111,222,40.00,forty");
+            var login = Code("Login");
+            Assert.Contains("notification 2: Payment Confirmation | Approval for Payment | actions: Approve, Deny", phone.Run("push cartpayment " + cart.push));
+            Assert.Contains("notification 2: MoneyTransfer Confirmation | Approval for Transaction | actions: Approve, Deny", phone.Run("push BankingPayment " + bank.push));
+            var screen = phone.Run("push login " + login.push);
+            Assert.Contains("notification 1: Authentication Confirmation | Approval for login to the account | actions: Approve, Deny", screen);
+            Assert.Equal(2, ((System.Collections.ICollection)phone.Device.Notifications).Count);
+            Assert.True(Until(() => new[] { cart, bank, login }.All(c => (bool)Of(c.uid)["Acknowledged"])));
+        }
+
+        // Two notifications at once: each one's actions answer its own code; a code already answered fails.
+        [Fact]
+        public void ApproveAndDenyFromTheNotifications()
+        {
+            using var phone = Linked();
+            var bank = Code("Transaction", "111,222,40.00,forty");
+            var login = Code("Login");
+            phone.Run("push BankingPayment " + bank.push);
+            phone.Run("push login " + login.push);
+            Assert.DoesNotContain("notification", phone.Run("notification 2 Approve"));
+            Assert.Equal("Approved", Status(bank.uid, "Approved"));
+            Assert.Equal("Waiting", (string)Of(login.uid)["Status"]);
+            phone.Run("push login " + login.push);
+            phone.Run("notification 1 Deny");
+            Assert.Equal("Denied", Status(login.uid, "Denied"));
+            Assert.Equal("Main", (string)Of(login.uid)["AccountName"]);
+            phone.Run("push login " + login.push);
+            phone.Run("notification 1 Approve");
+            Assert.True(Until(() => phone.Screen().Contains("notification 4: Confirmation Error | Invalid Code")));
+        }
+
+        [Fact]
+        public void TapOpensValidationThenConfirmation()
+        {
+            using var phone = Linked();
+            phone.Run("push cartpayment " + Code("Payment", "25.00,TX1").push);
+            var screen = phone.Run("notification 2");
+            Assert.True(Until(() => phone.Top == "ConfirmationActivity"));
+            screen += phone.Screen();
+            Assert.Contains("hud said: Please Wait...Validating 3did", screen);
+            Assert.Contains("Products Total Amount :25.00", screen);
+            Assert.DoesNotContain("notification 2", screen);
+        }
+    }
+}
