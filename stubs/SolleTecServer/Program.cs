@@ -98,6 +98,7 @@ IResult Respond(ConfirmationRequest r, bool approve)
         state.Links.Add(new Link { DeviceId = r.DeviceId, ApplicationId = c.Application, UserName = c.User, AccountName = r.AccountName });
     }
     c.Status = approve ? AuthStatus.Approved : AuthStatus.Denied;
+    c.AccountName = r.AccountName;
     return Answer(true);
 }
 Post<ConfirmationRequest>(A + "solletec/approve", (r, ctx) => Respond(r, true));
@@ -115,7 +116,12 @@ Post<string>(A + "solletec/extract", (uid, ctx) => state.Code(uid) is Code c ? A
 Post<string>(A + "solletec/status", (uid, ctx) =>
     Answer(new AuthenticationStatus { status = state.Code(uid)?.Status ?? AuthStatus.NotFound }));
 
-Post<NotificationStatusInfo>(A + "solletec/notificationstatus", (r, ctx) => Answer(state.Code(r.NotificationId) != null));
+Post<NotificationStatusInfo>(A + "solletec/notificationstatus", (r, ctx) =>
+{
+    var c = state.Code(r.NotificationId);
+    if (c != null) c.Acknowledged = true;
+    return Answer(c != null);
+});
 
 Post<APNSDetails>(A + "pushnotification/create", (r, ctx) =>
 {

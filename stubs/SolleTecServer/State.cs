@@ -23,6 +23,8 @@ namespace SolleTecServer
     public class Code
     {
         public string Uid, Application, Description, User, Domain, Password, Message, ClientIp, ClientBrowser, ServerIp, EnoteId, Amount;
+        public string AccountName;  // the account that answered it
+        public bool Acknowledged;   // the device acknowledged its push message
         public QRTypes Type;
         public QRSecurityLevel Level;
         public byte[] Bytes;
@@ -51,8 +53,11 @@ namespace SolleTecServer
         public readonly Dictionary<string, Wallet> Wallets = new Dictionary<string, Wallet>();
         public readonly Dictionary<string, ENote> ENotes = new Dictionary<string, ENote>();
 
+        public static State Current;  // the running server's state (tests host the server in their process)
+
         public State(string sharesDir)
         {
+            Current = this;
             SharesDir = sharesDir ?? Directory.CreateTempSubdirectory("solletec-shares-").FullName;
             Directory.CreateDirectory(SharesDir);
         }

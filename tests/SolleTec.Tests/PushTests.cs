@@ -21,8 +21,8 @@ namespace SolleTec.Tests
             return (answer.Headers.GetValues("X-Code-Id").Single(), answer.Headers.GetValues("X-Push").Single());
         }
 
-        static JObject State() => JObject.Parse(http.GetStringAsync(Server.Url + "/api/relyingparty/state").Result);
-        static JToken Of(string uid) => State()["codes"].Single(c => (string)c["Uid"] == uid);
+        static SolleTecServer.State State => SolleTecServer.State.Current;
+        static SolleTecServer.Code Of(string uid) { lock (State) return State.Code(uid); }
 
         // A loaded machine may start the app's request after the device settled: give it a few seconds more.
         static bool Until(Func<bool> done)
@@ -30,7 +30,7 @@ namespace SolleTec.Tests
             for (int i = 0; i < 50 && !done(); i++) System.Threading.Thread.Sleep(100);
             return done();
         }
-        static string Status(string uid, string expected) { Until(() => (string)Of(uid)["Status"] == expected); return (string)Of(uid)["Status"]; }
+        static string Status(string uid, string expected) { Until(() => Of(uid).Status.ToString() == expected); return Of(uid).Status.ToString(); }
 
         // An enrolled phone whose account alice at BankOne is linked at the server and kept in its DataLayer.
         static Phone Linked()
@@ -51,7 +51,7 @@ namespace SolleTec.Tests
             using var phone = Phone.Enrolled();
             string id = phone.Pref("GCMRegisterationId");
             Assert.StartsWith("APA91b", id);
-            Assert.True(Until(() => id == (string)State()["devices"].Single(d => (string)d["Id"] == phone.Pref("DeviceId"))["PushToken"]));
+            Assert.True(Until(() => { lock (State) return id == State.Device(phone.Pref("DeviceId"))?.Push?.DeviceToken; }));
         }
 
         [Fact]
@@ -66,7 +66,7 @@ namespace SolleTec.Tests
             var screen = phone.Run("push login " + login.push);
             Assert.Contains("notification 1: Authentication Confirmation | Approval for login to the account | actions: Approve, Deny", screen);
             Assert.Equal(2, ((System.Collections.ICollection)phone.Device.Notifications).Count);
-            Assert.True(Until(() => new[] { cart, bank, login }.All(c => (bool)Of(c.uid)["Acknowledged"])));
+            Assert.True(Until(() => new[] { cart, bank, login }.All(c => Of(c.uid).Acknowledged)));
         }
 
         // Two notifications at once: each one's actions answer its own code; a code already answered fails.
@@ -80,11 +80,11 @@ namespace SolleTec.Tests
             phone.Run("push login " + login.push);
             Assert.DoesNotContain("notification", phone.Run("notification 2 Approve"));
             Assert.Equal("Approved", Status(bank.uid, "Approved"));
-            Assert.Equal("Waiting", (string)Of(login.uid)["Status"]);
+            Assert.Equal("Waiting", Of(login.uid).Status.ToString());
             phone.Run("push login " + login.push);
             phone.Run("notification 1 Deny");
             Assert.Equal("Denied", Status(login.uid, "Denied"));
-            Assert.Equal("Main", (string)Of(login.uid)["AccountName"]);
+            Assert.Equal("Main", Of(login.uid).AccountName);
             phone.Run("push login " + login.push);
             phone.Run("notification 1 Approve");
             Assert.True(Until(() => phone.Screen().Contains("notification 4: Confirmation Error | Invalid Code")));
