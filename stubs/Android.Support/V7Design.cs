@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Android.Support.v7.AppCompat (AppCompatActivity) and Xamarin.Android.Support.Design
 // (Snackbar: a bar with its text and action button put at the bottom of the layout it is made for).
 using System;
-using Android.Content;
 using Android.Graphics;
 using Android.Runtime;
 using Android.Views;
@@ -35,16 +34,10 @@ namespace Android.Support.Design.Widget
             for (var p = view.Parent; p is ViewGroup g; p = g.Parent) parent = g;
             var context = view.Context;
             layout = new LinearLayout(context);
-            action = new Button(context) { Id = IdOf(context, "snackbar_action"), Visibility = ViewStates.Gone };
-            layout.AddView(new TextView(context) { Id = IdOf(context, "snackbar_text"), Text = message });
+            // the design library's ids, merged into the app's as aapt does
+            action = new Button(context) { Id = StandIn.Device.Current.LibraryId("snackbar_action"), Visibility = ViewStates.Gone };
+            layout.AddView(new TextView(context) { Id = StandIn.Device.Current.LibraryId("snackbar_text"), Text = message });
             layout.AddView(action);
-        }
-
-        // the design library's ids, merged into the app's Resource class as aapt does
-        static int IdOf(Context context, string name)
-        {
-            int id = context.Resources.GetIdentifier(name, "id", context.PackageName);
-            return id == 0 ? Android.Views.View.NoId : id;
         }
 
         public static Snackbar Make(Android.Views.View view, int resId, int duration) =>

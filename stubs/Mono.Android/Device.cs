@@ -116,6 +116,8 @@ namespace StandIn
         }
 
         public string PackageName => Res.PackageName;
+        /// <summary>The id of a library's own view (as the Design library's snackbar_action), for `tap`.</summary>
+        public int LibraryId(string name) => Res.LibraryId(name);
         public bool IsUiThread => loop.IsUiThread;
 
         // ---------------- the UI thread ----------------

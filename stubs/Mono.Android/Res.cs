@@ -97,6 +97,20 @@ namespace StandIn
         public string Name(string kind, int id) => byId.TryGetValue(kind, out var d) && d.TryGetValue(id, out var n) ? n : null;
         public int? Lookup(string kind, string name) => byName.TryGetValue(kind, out var d) && d.TryGetValue(name, out var v) ? v : (int?)null;
 
+        /// <summary>A library's own view id (aapt merges those into the app's ids): the app's when it has
+        /// the name, else a new number kept from now on.</summary>
+        public int LibraryId(string name)
+        {
+            lock (byName)
+            {
+                if (Lookup("Id", name) is int v) return v;
+                if (!byName.ContainsKey("Id")) { byName["Id"] = new Dictionary<string, int>(); byId["Id"] = new Dictionary<int, string>(); }
+                int id = byId["Id"].Keys.DefaultIfEmpty(0x7f0a0000).Max() + 1;
+                byName["Id"][name] = id; byId["Id"][id] = name;
+                return id;
+            }
+        }
+
         public string String(int id) => Name("String", id) is string n && strings.TryGetValue(n, out var s) ? s : null;
         public Android.Graphics.Color? Color(int id) => Name("Color", id) is string n && colors.TryGetValue(n, out var c) ? Android.Graphics.Color.ParseColor(c) : (Android.Graphics.Color?)null;
 
