@@ -89,8 +89,7 @@ namespace SolleTec.Tests
             Until(phone, () => phone.Screen().Contains("Scan your SecureCode"));
 
             Assert.Matches("^[A-Z2-7]+$", phone.Pref("DeviceId"));
-            Assert.Equal("ScannerActivity", phone.Top);  // opened by ScanActivity over itself
-            Assert.DoesNotContain("SignaturePadActivity", phone.Stack);
+            Assert.Equal(new[] { "ScanActivity", "ScannerActivity" }, phone.Stack);
         }
 
         [Fact]

@@ -316,7 +316,7 @@ namespace SolleTec.Droid
                             Insights.Identify(SharedPrefs.DeviceID, "DeviceId", SharedPrefs.DeviceID);
 
                             Intent intent = new Intent(this, typeof(ScanActivity));
-                            intent.SetFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTask | ActivityFlags.NoHistory);
+                            intent.SetFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTask);
                             this.StartActivity(intent);
                             Finish();
                         });
