@@ -178,6 +178,7 @@ namespace SolleTec.Droid
                                         var req = new SharedClient.ProcessQrRequest();
                                         req.DeviceId = SharedPrefs.DeviceID;
                                         req.QrData = qrData;                                      
+                                        Util.ScannedQrData = Convert.ToBase64String(qrData);
                                         req.QrPassword = qrpassword;
                                         var service = App.Resolve<ISolleTecRestService>();
                                         service.ValidateSolleTecComplete +=ServiceAccess_ValidateSolleTecComplete;                            
