@@ -8,8 +8,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace SolleTec.Tests;
@@ -17,7 +15,6 @@ namespace SolleTec.Tests;
 // Jobs 5 to 10: scanning a code, linking an account, login, payment and transfer approval, the PIN.
 public class ScanConfirmTests
 {
-    static readonly HttpClient http = new HttpClient();
 
     // A command, then time for the server's answer (the HUD shows while the app waits for it; a busy machine
     // may start the request after Run has settled).
@@ -36,8 +33,8 @@ public class ScanConfirmTests
     static string User() => "u" + Guid.NewGuid().ToString("N")[..8];
     static byte[] Bytes(string qr) { var b = Convert.FromBase64String(qr); return b[(2 + b[1])..]; }
     static string Id(Phone p) => (string)p.Static("SharedPrefs", "DeviceID");
-    static JObject State() => JObject.Parse(http.GetStringAsync(Server.Url + "/api/relyingparty/state").Result);
-    static string[] Status(params string[] qr) => qr.Select(q => (string)State()["codes"].First(c => (string)c["Uid"] == new Guid(Bytes(q)).ToString())["Status"]).ToArray();
+    static SolleTecServer.State State => SolleTecServer.State.Current;
+    static string[] Status(params string[] qr) => qr.Select(q => { lock (State) return State.Code(new Guid(Bytes(q)).ToString()).Status.ToString(); }).ToArray();
     static List<string> Log(Phone p) => ((IEnumerable<dynamic>)p.Resolve("SharedClient.DataLayer").TransactionList)
         .Select(t => (string)t.AccountName + ": " + (string)t.TransactionMessage).ToList();
 
@@ -95,15 +92,16 @@ public class ScanConfirmTests
     }
 
     [Fact]
-    public void OfflineCodeNamesTheDeviceToTheRelyingParty()
+    public void OfflineCodeIsTheCodesCounterKeyedByTheDevice()
     {
         using var p = Phone.Enrolled();
         string code = Server.Issue("Activation", User());
         p.Run("network off");
         string offline = Regex.Match(Scan(p, code), @"Offline Code:\s+(\S+)").Groups[1].Value;
-        var body = JsonConvert.SerializeObject(new { uid = new Guid(Bytes(code)).ToString(), offlineCode = offline });
-        var answer = http.PostAsync(Server.Url + "/api/relyingparty/offline", new StringContent(body, Encoding.UTF8, "application/json")).Result;
-        Assert.Equal(Id(p), answer.Content.ReadAsStringAsync().Result);
+        var decode = ((System.Reflection.Assembly)p.Device.AppAssembly).GetType("SolleTec.Droid.Util").GetMethod("DecodeCaptcha");
+        var counter = Bytes(code).Reverse().Take(3).ToArray();
+        Assert.Equal(counter, (byte[])decode.Invoke(null, new object[] { offline, System.Text.Base32.FromBase32String(Id(p)) }));
+        Assert.NotEqual(counter, (byte[])decode.Invoke(null, new object[] { offline, System.Text.Base32.FromBase32String(Id(Phone.Enrolled())) }));
     }
 
     [Fact]
@@ -140,9 +138,11 @@ public class ScanConfirmTests
         Assert.Contains("Do you want to link this device", Do(p, "button positive"));
         Assert.Contains("Your account has been linked successfully", Do(p, "tap btnApprove"));
         Assert.Equal("Main", (string)p.Resolve("SharedClient.DataLayer").GetApplicationAccountDetails(user)?.AccountName);
-        var state = State();
-        Assert.Contains(state["links"], l => (string)l["DeviceId"] == Id(p) && (string)l["UserName"] == user && (string)l["AccountName"] == "Main");
-        Assert.Equal(user, (string)state["devices"].First(d => (string)d["Id"] == Id(p))["PushUser"]);  // the device info
+        lock (State)
+        {
+            Assert.Contains(State.Links, l => l.DeviceId == Id(p) && l.UserName == user && l.AccountName == "Main");
+            Assert.Equal(user, State.Device(Id(p)).Push.Username);  // the device info
+        }
         Do(p, "wait 2500");
 
         string other = User(), code = Server.Issue("Activation", other);
