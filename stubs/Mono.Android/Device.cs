@@ -141,15 +141,15 @@ namespace StandIn
         }
         public void OnUi(System.Action a) => OnUi(() => { a(); return 0; });
 
-        /// <summary>Lets the UI thread run until it is idle, no HTTP request is open and nothing new was
-        /// posted for QuietMs, or until maxMs passed. True when it settled.</summary>
+        /// <summary>Lets the UI thread run until it is idle, no HTTP request is open or queued work waits for the
+        /// thread pool, and nothing new was posted for QuietMs, or until maxMs passed. True when it settled.</summary>
         public bool Settle(int maxMs = 3000)
         {
             var start = Environment.TickCount64;
             while (true)
             {
                 var now = Environment.TickCount64;
-                bool idle = loop.Idle && HttpWatch.InFlight == 0 && Volatile.Read(ref background) == 0;
+                bool idle = loop.Idle && HttpWatch.InFlight == 0 && Volatile.Read(ref background) == 0 && ThreadPool.PendingWorkItemCount == 0;
                 var last = Math.Max(loop.LastWork, Math.Max(HttpWatch.LastStop, Interlocked.Read(ref lastBackground)));
                 if (idle && now - last >= QuietMs) return true;
                 if (now - start >= maxMs) return false;
