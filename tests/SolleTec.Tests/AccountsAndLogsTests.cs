@@ -12,15 +12,12 @@ namespace SolleTec.Tests
         // The device answers a code at the server stand-in (the QR text ends with the code's 16 bytes).
         static void Answer(Phone phone, string qr, string route, string account = null) =>
             Server.Call<bool>("/api/authenticator/solletec/" + route,
-                new { QrData = Convert.FromBase64String(qr)[^16..], DeviceId = phone.Pref("DeviceId"), AccountName = account });
+                new { QrData = Server.QrData(qr), DeviceId = phone.Pref("DeviceId"), AccountName = account });
 
         // Linked at the server and in the app's database, with log entries of that account.
         static void Link(Phone phone, string user, string account, params DateTime[] entries)
         {
-            Answer(phone, Server.Issue("Activation", user), "approve", account);
-            var a = phone.New("SharedClient.ApplicationAccounts");
-            a.ApplicationId = "BankOne"; a.UserName = user; a.AccountName = account;
-            phone.Resolve("SharedClient.DataLayer").AddApplnAccount(a).Wait();
+            phone.Link(user, account);
             foreach (var date in entries) Log(phone, account, date);
         }
 

@@ -75,6 +75,22 @@ namespace SolleTec.Tests
         public dynamic New(string type) => Activator.CreateInstance(AppType(type));
         Type AppType(string name) => context.Assemblies.Select(a => a.GetType(name)).First(t => t != null);
 
+        // An account kept in the app's DataLayer, as linking it leaves it.
+        public void AddAccount(string user, string account)
+        {
+            var a = New("SharedClient.ApplicationAccounts");
+            a.ApplicationId = "BankOne"; a.UserName = user; a.AccountName = account;
+            Resolve("SharedClient.DataLayer").AddApplnAccount(a).Wait();
+        }
+
+        // Linked as the Activation job leaves it: approved at the server for this device, and kept here.
+        public void Link(string user, string account)
+        {
+            Server.Call<bool>("/api/authenticator/solletec/approve",
+                new { DeviceId = Pref("DeviceId"), QrData = Server.QrData(Server.Issue("Activation", user)), AccountName = account });
+            AddAccount(user, account);
+        }
+
         public void Dispose() => Device.Dispose();
     }
 
@@ -111,6 +127,9 @@ namespace SolleTec.Tests
             var back = JsonConvert.DeserializeObject<SharedClient.Payload>(answer.Content.ReadAsStringAsync().Result);
             return JsonConvert.DeserializeObject<T>(Encoding.ASCII.GetString(back.encrytedData));
         }
+
+        // The code bytes of a QR text, as ScanActivity cuts them: [level][n][n domain bytes][code bytes].
+        public static byte[] QrData(string qr) { var b = Convert.FromBase64String(qr); return b[(2 + b[1])..]; }
 
         // The relying party issues a code; the answer is the text its QR holds.
         public static string Issue(string type, string user, string application = "BankOne", string level = "PUBLIC",

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace SolleTec.Tests
@@ -36,12 +35,7 @@ namespace SolleTec.Tests
         static Phone Linked()
         {
             var phone = Phone.Enrolled();
-            var (_, push) = Code("Activation");
-            Assert.True(Server.Call<bool>("/api/authenticator/solletec/approve",
-                new { DeviceId = phone.Pref("DeviceId"), QrData = JObject.Parse(push)["QrData"], AccountName = "Main" }));
-            var account = phone.New("SharedClient.ApplicationAccounts");
-            account.ApplicationId = "BankOne"; account.UserName = "alice"; account.AccountName = "Main";
-            phone.Resolve("SharedClient.DataLayer").AddApplnAccount(account).Wait();
+            phone.Link("alice", "Main");
             return phone;
         }
 

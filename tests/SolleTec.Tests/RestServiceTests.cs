@@ -35,9 +35,7 @@ namespace SolleTec.Tests
             }
         }
 
-        // The code bytes of a QR text, as ScanActivity cuts them: [level][n][n domain bytes][code bytes].
-        static byte[] QrData(string qr) { var b = Convert.FromBase64String(qr); return b[(2 + b[1])..]; }
-        static string Uid(string qr) => new Guid(QrData(qr)).ToString();
+        static string Uid(string qr) => new Guid(Server.QrData(qr)).ToString();
         static string Name(string prefix) => prefix + Guid.NewGuid().ToString("N")[..8];
 
         static object Req(Phone phone, string type, byte[] qrData, string accountOrPassword = null)
@@ -78,16 +76,16 @@ namespace SolleTec.Tests
             using var phone = Phone.Enrolled();
             var rest = new Rest(phone);
             string user = Name("u");
-            byte[] act = QrData(Server.Issue("Activation", user));
+            byte[] act = Server.QrData(Server.Issue("Activation", user));
 
             var info = rest.Call("ValidateSolleTec", Req(phone, "ProcessQrRequest", act));
             Assert.Equal((200, "Activation", user), (info.Status, info.Answer.QrType.ToString(), (string)info.Answer.UserName));
             Assert.Equal((null, 404), rest.Call("ValidateSolleTec", Req(phone, "ProcessQrRequest", Guid.NewGuid().ToByteArray())));
 
             Assert.Equal((true, 200), rest.Call("ApproveSolleTecCode", Req(phone, "ConfirmationRequest", act, "Main")));
-            Assert.Equal((false, 409), rest.Call("ApproveSolleTecCode", Req(phone, "ConfirmationRequest", QrData(Server.Issue("Activation", user)), "Main")));
+            Assert.Equal((false, 409), rest.Call("ApproveSolleTecCode", Req(phone, "ConfirmationRequest", Server.QrData(Server.Issue("Activation", user)), "Main")));
 
-            byte[] login = QrData(Server.Issue("Login", user, level: "PROTECTED", password: "pw"));
+            byte[] login = Server.QrData(Server.Issue("Login", user, level: "PROTECTED", password: "pw"));
             Assert.Equal((null, 401), rest.Call("ValidateSolleTec", Req(phone, "ProcessQrRequest", login, "no")));
             info = rest.Call("ValidateSolleTec", Req(phone, "ProcessQrRequest", login, "pw"));
             Assert.Equal((200, "Login"), (info.Status, info.Answer.QrType.ToString()));
@@ -107,7 +105,7 @@ namespace SolleTec.Tests
             using var phone = Phone.Enrolled();
             var rest = new Rest(phone);
             string app = Name("shop"), user = Name("u");
-            rest.Call("ApproveSolleTecCode", Req(phone, "ConfirmationRequest", QrData(Server.Issue("Activation", user, app)), "Main"));
+            rest.Call("ApproveSolleTecCode", Req(phone, "ConfirmationRequest", Server.QrData(Server.Issue("Activation", user, app)), "Main"));
 
             var ar = phone.New("SharedClient.ActionRequest");
             ar.Appid = app; ar.Username = user; ar.AppSecret = "secret"; ar.Message = "A1,B2,10,ten";
@@ -117,7 +115,7 @@ namespace SolleTec.Tests
             var qr = rest.Call("ExtractBase64FromUID", uid);
             Assert.Equal((200, uid), (qr.Status, Uid((string)qr.Answer)));
 
-            Assert.Equal((true, 200), rest.Call("ApproveSolleTecCode", Req(phone, "ConfirmationRequest", QrData((string)qr.Answer))));
+            Assert.Equal((true, 200), rest.Call("ApproveSolleTecCode", Req(phone, "ConfirmationRequest", Server.QrData((string)qr.Answer))));
             var status = rest.Call("VerifyTransactionStatus", uid);
             Assert.Equal((200, "Approved"), (status.Status, status.Answer.ToString()));
         }
@@ -180,7 +178,7 @@ namespace SolleTec.Tests
                 dir = first.DataDir;
             }
             using var phone = new Phone(dir);
-            Assert.Equal((null, 0), new Rest(phone).Call("ValidateSolleTec", Req(phone, "ProcessQrRequest", QrData(Server.Issue("Login", "alice")))));
+            Assert.Equal((null, 0), new Rest(phone).Call("ValidateSolleTec", Req(phone, "ProcessQrRequest", Server.QrData(Server.Issue("Login", "alice")))));
         }
     }
 }

@@ -31,26 +31,17 @@ public class ScanConfirmTests
         return Do(p, "scan " + code);
     }
     static string User() => "u" + Guid.NewGuid().ToString("N")[..8];
-    static byte[] Bytes(string qr) { var b = Convert.FromBase64String(qr); return b[(2 + b[1])..]; }
     static string Id(Phone p) => (string)p.Static("SharedPrefs", "DeviceID");
     static SolleTecServer.State State => SolleTecServer.State.Current;
-    static string[] Status(params string[] qr) => qr.Select(q => { lock (State) return State.Code(new Guid(Bytes(q)).ToString()).Status.ToString(); }).ToArray();
+    static string[] Status(params string[] qr) => qr.Select(q => { lock (State) return State.Code(new Guid(Server.QrData(q)).ToString()).Status.ToString(); }).ToArray();
     static List<string> Log(Phone p) => ((IEnumerable<dynamic>)p.Resolve("SharedClient.DataLayer").TransactionList)
         .Select(t => (string)t.AccountName + ": " + (string)t.TransactionMessage).ToList();
-
-    static void AddAccount(Phone p, string user, string name)
-    {
-        var a = p.New("SharedClient.ApplicationAccounts");
-        a.ApplicationId = "BankOne"; a.UserName = user; a.AccountName = name;
-        p.Resolve("SharedClient.DataLayer").AddApplnAccount(a).Wait();
-    }
 
     // Enrolled, with the user's account linked here and at the server (as job 6 leaves it).
     static Phone Linked(string user)
     {
         var p = Phone.Enrolled();
-        AddAccount(p, user, "Main");
-        Server.Call<bool>("/api/authenticator/solletec/approve", new { DeviceId = Id(p), QrData = Bytes(Server.Issue("Activation", user)), AccountName = "Main" });
+        p.Link(user, "Main");
         return p;
     }
 
@@ -99,7 +90,7 @@ public class ScanConfirmTests
         p.Run("network off");
         string offline = Regex.Match(Scan(p, code), @"Offline Code:\s+(\S+)").Groups[1].Value;
         var decode = ((System.Reflection.Assembly)p.Device.AppAssembly).GetType("SolleTec.Droid.Util").GetMethod("DecodeCaptcha");
-        var counter = Bytes(code).Reverse().Take(3).ToArray();
+        var counter = Server.QrData(code).Reverse().Take(3).ToArray();
         Assert.Equal(counter, (byte[])decode.Invoke(null, new object[] { offline, System.Text.Base32.FromBase32String(Id(p)) }));
         Assert.NotEqual(counter, (byte[])decode.Invoke(null, new object[] { offline, System.Text.Base32.FromBase32String(Id(Phone.Enrolled())) }));
     }
@@ -129,7 +120,7 @@ public class ScanConfirmTests
     {
         string user = User();
         using var p = Phone.Enrolled();
-        AddAccount(p, User(), "Taken");
+        p.AddAccount(User(), "Taken");
         Assert.Contains("Give a name to this account", Scan(p, Server.Issue("Activation", user)));
         Assert.Contains("toast: Please Give a name to this account", Do(p, "button positive"));
         p.Run("type ediNameText Taken");
@@ -167,7 +158,7 @@ public class ScanConfirmTests
         Do(p, "wait 2500");
         Assert.Null(p.Top);  // the status screen closes the app after a login
 
-        AddAccount(p, user, "Savings");
+        p.AddAccount(user, "Savings");
         p.Device.Start();
         string two = Server.Issue("Login", user);
         Assert.Contains("Choose your account to which you want to login", Scan(p, two));
@@ -256,7 +247,7 @@ public class ScanConfirmTests
         Assert.Contains("toast: UnAuthorized User", Do(p, "tap btnApprove"));
         string code = Server.Issue("Login", user);  // 404: answered meanwhile
         Scan(p, code);
-        Server.Call<bool>("/api/authenticator/solletec/deny", new { DeviceId = Id(p), QrData = Bytes(code), AccountName = "Main" });
+        Server.Call<bool>("/api/authenticator/solletec/deny", new { DeviceId = Id(p), QrData = Server.QrData(code), AccountName = "Main" });
         Assert.Contains("toast: Invalid Code", Do(p, "tap btnApprove"));
     }
 }
