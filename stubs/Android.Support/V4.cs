@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Android.Support.v4 (Compat, Core.UI): ActivityCompat and ContextCompat hand the
 // permission calls on to the activity's and context's own (API 23) members, NotificationCompat.Builder
 // to Notification.Builder, PagerAdapter keeps the pages of a pager.
-using System;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;

@@ -2,17 +2,12 @@
 // (Snackbar: a bar with its text and action button put at the bottom of the layout it is made for).
 using System;
 using Android.Graphics;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 
 namespace Android.Support.V7.App
 {
-    public class AppCompatActivity : Android.App.Activity
-    {
-        public AppCompatActivity() { }
-        protected AppCompatActivity(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-    }
+    public class AppCompatActivity : Android.App.Activity { }
 }
 
 namespace Android.Support.Design.Widget

@@ -8,7 +8,7 @@ using StandIn;
 
 namespace AndroidHUD
 {
-    public enum MaskType { None = 1, Clear, Black }
+    public enum MaskType { Clear, Black }
 
     public class AndHUD
     {

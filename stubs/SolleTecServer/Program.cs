@@ -1,13 +1,12 @@
 // Stand-in for the SolleTec server: the routes SolleTecRestService calls, each taking the Payload the app posts
 // (encrytedData = ASCII bytes of the request's JSON) and answering a Payload whose encrytedData is the JSON of
 // the answer, or an empty body with the status code the app handles; plus the relying party's route that issues codes.
-// Run: dotnet run --project stubs/SolleTecServer -- --urls http://127.0.0.1:5080 [--shares DIR]
+// Run: dotnet run --project stubs/SolleTecServer -- --urls http://127.0.0.1:5080
 using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
@@ -15,7 +14,7 @@ using SharedClient;
 using SolleTecServer;
 
 var app = WebApplication.CreateBuilder(args).Build();
-var state = new State(app.Configuration["shares"]);
+var state = new State();
 Console.WriteLine("SolleTec server stand-in: shares in " + state.SharesDir);
 
 IResult Answer(object answer) =>
@@ -64,7 +63,7 @@ Post<Newtonsoft.Json.Linq.JToken>(A + "deviceid/create", (r, ctx) =>
                                                                 : r.ToObject<GenerateDeviceRequest>();
     if (req.share == null || req.share.Length == 0) return Fail(500);
     string id = State.DeviceId(req.share);
-    state.Devices[id] = new Device { Id = id, RegId = req.RegId, Version = req.Deviceversion };
+    state.Devices[id] = new Device();
     return Answer(id);
 });
 
@@ -134,7 +133,7 @@ Post<APNSDetails>(A + "pushnotification/create", (r, ctx) =>
 Post<ActionRequest>("/api/application/actioncode/create", (r, ctx) =>
 {
     if (!SecretOk(r.Appid, r.AppSecret)) return Fail(401);
-    var c = state.Issue(QRTypes.Transaction, r.Appid, r.Username, QRSecurityLevel.PUBLIC, null, r.Message, null, null,
+    var c = state.Issue(QRTypes.Transaction, r.Appid, r.Username, QRSecurityLevel.PUBLIC, null, r.Message,
                         ctx.Connection.RemoteIpAddress?.ToString(), Browser(ctx), ctx.Connection.LocalIpAddress?.ToString());
     return Answer(State.CodeInfo(c));
 });
@@ -161,7 +160,7 @@ Post<ENoteRequest>(E + "enote/create", (r, ctx) =>
     if (amount <= 0 || w.Active < amount) return Fail(500);
     if (state.ENotes.ContainsKey(id)) return Fail(409);
     w.Active -= amount;
-    var c = state.Issue(QRTypes.Enote, r.Appid, r.Username, r.QrSecLevel, r.ENotePassword, Money(amount), null, null,
+    var c = state.Issue(QRTypes.Enote, r.Appid, r.Username, r.QrSecLevel, r.ENotePassword, Money(amount),
                         r.ClientIp ?? ctx.Connection.RemoteIpAddress?.ToString(),
                         Enum.IsDefined((BrowserList)r.ClientBrowser) ? ((BrowserList)r.ClientBrowser).ToString().ToLowerInvariant() : "unknown",
                         ctx.Connection.LocalIpAddress?.ToString());
@@ -169,7 +168,7 @@ Post<ENoteRequest>(E + "enote/create", (r, ctx) =>
     c.Amount = Money(amount);
     state.ENotes[id] = new ENote
     {
-        Id = id, Owner = r.Username, Amount = amount, Password = r.ENotePassword, CodeUid = c.Uid,
+        Owner = r.Username, Amount = amount, Password = r.ENotePassword, CodeUid = c.Uid,
         Expires = r.ExpiryTime > DateTime.Now ? r.ExpiryTime.ToUniversalTime() : DateTime.UtcNow.AddDays(1)
     };
     return Answer(State.CodeInfo(c));
@@ -238,8 +237,8 @@ app.MapPost("/api/relyingparty/code", async (HttpContext ctx) =>
         var o = JsonConvert.DeserializeObject<CodeOrder>(await new StreamReader(ctx.Request.Body).ReadToEndAsync());
         Code c;
         lock (state)
-            c = state.Issue(o.Type, o.Application, o.User, o.SecurityLevel, o.Password, o.Message, o.Domain, o.Description,
-                            o.ClientIp ?? ctx.Connection.RemoteIpAddress?.ToString(), o.Browser ?? Browser(ctx), ctx.Connection.LocalIpAddress?.ToString());
+            c = state.Issue(o.Type, o.Application, o.User, o.SecurityLevel, o.Password, o.Message,
+                            ctx.Connection.RemoteIpAddress?.ToString(), Browser(ctx), ctx.Connection.LocalIpAddress?.ToString());
         ctx.Response.Headers["X-Code-Id"] = c.Uid;
         ctx.Response.Headers["X-Push"] = JsonConvert.SerializeObject(new
         {
@@ -263,8 +262,4 @@ class CodeOrder
     public string Application { get; set; }
     public string Password { get; set; }
     public string Message { get; set; }
-    public string Domain { get; set; }
-    public string Description { get; set; }
-    public string Browser { get; set; }
-    public string ClientIp { get; set; }
 }

@@ -12,17 +12,13 @@ using SkiaSharp;
 
 namespace SolleTecServer
 {
-    public class Device
-    {
-        public string Id, RegId, Version;
-        public APNSDetails Push;
-    }
+    public class Device { public APNSDetails Push; }
 
     public class Link { public string DeviceId, ApplicationId, UserName, AccountName; }
 
     public class Code
     {
-        public string Uid, Application, Description, User, Domain, Password, Message, ClientIp, ClientBrowser, ServerIp, EnoteId, Amount;
+        public string Uid, Application, User, Password, Message, ClientIp, ClientBrowser, ServerIp, EnoteId, Amount;
         public string AccountName;  // the account that answered it
         public bool Acknowledged;   // the device acknowledged its push message
         public QRTypes Type;
@@ -37,7 +33,7 @@ namespace SolleTecServer
 
     public class ENote
     {
-        public string Id, Owner, Password, CodeUid;
+        public string Owner, Password, CodeUid;
         public double Amount;
         public DateTime Expires;
         public ENoteStatus Status = ENoteStatus.Waiting;
@@ -55,11 +51,10 @@ namespace SolleTecServer
 
         public static State Current;  // the running server's state (tests host the server in their process)
 
-        public State(string sharesDir)
+        public State()
         {
             Current = this;
-            SharesDir = sharesDir ?? Directory.CreateTempSubdirectory("solletec-shares-").FullName;
-            Directory.CreateDirectory(SharesDir);
+            SharesDir = Directory.CreateTempSubdirectory("solletec-shares-").FullName;
         }
 
         public Device Device(string id) => id != null && Devices.TryGetValue(id, out var d) ? d : null;
@@ -77,9 +72,9 @@ namespace SolleTecServer
         }
 
         /// <summary>Issues a code: it answers the text its QR holds, base64 of
-        /// [security level][domain length n][n domain bytes][16 code bytes].</summary>
+        /// [security level][domain length n][n domain bytes][16 code bytes]; the domain is the application.</summary>
         public Code Issue(QRTypes type, string application, string user, QRSecurityLevel level, string password,
-                          string message, string domain, string description, string clientIp, string browser, string serverIp)
+                          string message, string clientIp, string browser, string serverIp)
         {
             if (type <= QRTypes.Reserved || !Enum.IsDefined(type)) throw new ArgumentException("unknown code type");
             if (string.IsNullOrEmpty(application) || string.IsNullOrEmpty(user)) throw new ArgumentException("application and user are required");
@@ -88,14 +83,13 @@ namespace SolleTecServer
             string[] parts = message?.Split(',');
             if (type == QRTypes.Payment && parts?.Length != 2) throw new ArgumentException("a Payment message is \"amount,transactionId\"");
             if (type == QRTypes.Transaction && parts?.Length != 4) throw new ArgumentException("a Transaction message is \"fromAccount,toAccount,amount,amountInWords\"");
-            domain = string.IsNullOrEmpty(domain) ? application : domain;
-            if (Encoding.UTF8.GetByteCount(domain) > 255) throw new ArgumentException("domain too long");
+            if (Encoding.UTF8.GetByteCount(application) > 255) throw new ArgumentException("domain too long");
             var guid = Guid.NewGuid();
             var c = new Code
             {
                 Uid = guid.ToString(), Bytes = guid.ToByteArray(), Type = type, Application = application, User = user,
-                Level = level, Password = password, Message = message, Domain = domain, Description = description ?? application,
-                ClientIp = clientIp, ClientBrowser = browser ?? "unknown", ServerIp = serverIp,
+                Level = level, Password = password, Message = message,
+                ClientIp = clientIp, ClientBrowser = browser, ServerIp = serverIp,
                 Amount = type == QRTypes.Payment ? parts[0] : type == QRTypes.Transaction ? parts[2] : null,
                 Expires = DateTime.UtcNow.AddMinutes(10), Status = AuthStatus.Waiting
             };
@@ -105,21 +99,21 @@ namespace SolleTecServer
 
         public static string QrText(Code c)
         {
-            byte[] domain = Encoding.UTF8.GetBytes(c.Domain);
+            byte[] domain = Encoding.UTF8.GetBytes(c.Application);
             return Convert.ToBase64String(new[] { (byte)c.Level, (byte)domain.Length }.Concat(domain).Concat(c.Bytes).ToArray());
         }
 
         public static SolleTecInfo Info(Code c) => new SolleTecInfo
         {
-            ApplicationId = c.Application, ApplicationName = c.Application, AppDescription = c.Description, UserName = c.User,
+            ApplicationId = c.Application, ApplicationName = c.Application, AppDescription = c.Application, UserName = c.User,
             QrType = c.Type, Message = c.Message, ClientIp = c.ClientIp, ServerIp = c.ServerIp, ClientBrowser = c.ClientBrowser,
-            Domain = c.Domain, QrSecLevel = c.Level, Amount = c.Amount, EnoteId = c.EnoteId
+            Domain = c.Application, QrSecLevel = c.Level, Amount = c.Amount, EnoteId = c.EnoteId
         };
 
         public static SolleTecCode CodeInfo(Code c) => new SolleTecCode
         {
             QrCodePath = "/Codes/" + c.Uid, uid = c.Uid, ClientIp = c.ClientIp, ClientBrowser = c.ClientBrowser,
-            ServerIp = c.ServerIp, Domain = c.Domain
+            ServerIp = c.ServerIp, Domain = c.Application
         };
 
         /// <summary>A new device ID in Base32 (RFC 4648, 16 characters), derived from the share: its SHA-256, first 10 bytes.</summary>

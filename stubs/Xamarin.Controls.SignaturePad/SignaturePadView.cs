@@ -49,21 +49,15 @@ namespace Xamarin.Controls
 
         public void Clear() => strokes.Clear();
 
-        /// <summary>The strokes in StrokeColor on BackgroundColor: the whole pad, or cropped to the strokes.</summary>
+        /// <summary>The strokes in StrokeColor on BackgroundColor, the whole pad (the app never asks for it cropped).</summary>
         public Android.Graphics.Bitmap GetImage(bool shouldCrop = true, bool keepAspectRatio = true)
         {
             var metrics = Context.Resources.DisplayMetrics;
-            var all = strokes.SelectMany(s => s).ToList();
-            var area = shouldCrop && all.Count > 0
-                ? new SKRect(all.Min(p => p.X), all.Min(p => p.Y), all.Max(p => p.X), all.Max(p => p.Y))
-                : new SKRect(0, 0, metrics.WidthPixels, metrics.HeightPixels);
-            if (shouldCrop) area.Inflate(StrokeWidth, StrokeWidth);
-            var bitmap = new SKBitmap(Math.Max(1, (int)Math.Ceiling(area.Width)), Math.Max(1, (int)Math.Ceiling(area.Height)));
+            var bitmap = new SKBitmap(Math.Max(1, metrics.WidthPixels), Math.Max(1, metrics.HeightPixels));
             using (var canvas = new SKCanvas(bitmap))
             using (var paint = new SKPaint { Color = Skia(StrokeColor), StrokeWidth = StrokeWidth, IsStroke = true, IsAntialias = true, StrokeCap = SKStrokeCap.Round, StrokeJoin = SKStrokeJoin.Round })
             {
                 canvas.Clear(Skia(BackgroundColor));
-                canvas.Translate(-area.Left, -area.Top);
                 foreach (var stroke in strokes)
                 {
                     if (stroke.Length == 1) canvas.DrawPoint(stroke[0].X, stroke[0].Y, paint);

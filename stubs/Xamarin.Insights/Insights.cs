@@ -8,7 +8,7 @@ namespace Xamarin
 {
     public static class Insights
     {
-        public enum Severity { Warning, Error, Critical }
+        public enum Severity { Warning }
 
         public static bool IsInitialized { get; private set; }
 
