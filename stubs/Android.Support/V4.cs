@@ -69,8 +69,6 @@ namespace Android.Support.V4.View
         public virtual Java.Lang.Object InstantiateItem(ViewGroup container, int position) =>
             throw new Java.Lang.UnsupportedOperationException("Required method instantiateItem was not overridden");
 
-        // As the support library: the ViewGroup form hands on to the deprecated View form, which a pager
-        // adapter must override; neither is implemented here.
         public virtual void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object) =>
             throw new Java.Lang.UnsupportedOperationException("Required method destroyItem was not overridden");
     }

@@ -39,11 +39,8 @@ namespace Gcm.Client
 
     public abstract class GcmBroadcastReceiverBase<TService> : BroadcastReceiver where TService : GcmServiceBase
     {
-        public override void OnReceive(Context context, Intent intent)
-        {
+        public override void OnReceive(Context context, Intent intent) =>
             context.StartService(new Intent(intent).SetClass(context, typeof(TService)));
-            SetResult(Result.Ok, null, null);
-        }
     }
 
     public abstract class GcmServiceBase : IntentService

@@ -1,4 +1,5 @@
-// Stand-in for SQLite.Net-PCL's mapping attributes (SQLite.Net.Attributes); SQLiteConnection honours them.
+// Stand-in for SQLite.Net-PCL's mapping attributes (SQLite.Net.Attributes); SQLiteConnection honours PrimaryKey
+// and AutoIncrement.
 using System;
 
 namespace SQLite.Net.Attributes
@@ -6,8 +7,7 @@ namespace SQLite.Net.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public class TableAttribute : Attribute
     {
-        public TableAttribute(string name) { Name = name; }
-        public string Name { get; }
+        public TableAttribute(string name) { }
     }
 
     [AttributeUsage(AttributeTargets.Property)]
