@@ -1,7 +1,6 @@
 // Stand-in for Xamarin.Android.Support.v4 (Compat, Core.UI): ActivityCompat and ContextCompat hand the
 // permission calls on to the activity's and context's own (API 23) members, NotificationCompat.Builder
 // to Notification.Builder, PagerAdapter keeps the pages of a pager.
-using System;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -70,8 +69,6 @@ namespace Android.Support.V4.View
         public virtual Java.Lang.Object InstantiateItem(ViewGroup container, int position) =>
             throw new Java.Lang.UnsupportedOperationException("Required method instantiateItem was not overridden");
 
-        // As the support library: the ViewGroup form hands on to the deprecated View form, which a pager
-        // adapter must override; neither is implemented here.
         public virtual void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object) =>
             throw new Java.Lang.UnsupportedOperationException("Required method destroyItem was not overridden");
     }
