@@ -9,7 +9,7 @@ using SkiaSharp;
 
 namespace Android.Graphics
 {
-    public enum Format { Unknown = 0, Rgba8888 = 1, Rgbx8888 = 2, Rgb888 = 3, Rgb565 = 4, Translucent = -3, Transparent = -2, Opaque = -1 }
+    public enum Format { Rgba8888 = 1 }
 
     public struct Color : IEquatable<Color>
     {
@@ -46,8 +46,6 @@ namespace Android.Graphics
         public static Color Black => new Color(0, 0, 0);
         public static Color White => new Color(255, 255, 255);
         public static Color Gray => new Color(0x88, 0x88, 0x88);
-        public static Color DarkGray => new Color(0x44, 0x44, 0x44);
-        public static Color LightGray => new Color(0xcc, 0xcc, 0xcc);
         public static Color Red => new Color(255, 0, 0);
         public static Color Green => new Color(0, 255, 0);
         public static Color Blue => new Color(0, 0, 255);
@@ -60,20 +58,14 @@ namespace Android.Graphics
         public static bool operator ==(Color a, Color b) => a.argb == b.argb;
         public static bool operator !=(Color a, Color b) => a.argb != b.argb;
         public override string ToString() => "#" + argb.ToString("X8");
-        internal SKColor ToSkia() => new SKColor(argb);
     }
 
     /// <summary>The transformations Bitmap.CreateBitmap applies (post-concatenated, as Android's Matrix does).</summary>
     public class Matrix : Java.Lang.Object
     {
         internal SKMatrix Value = SKMatrix.Identity;
-        public bool IsIdentity => Value.IsIdentity;
         public bool PostRotate(float degrees) { Value = Value.PostConcat(SKMatrix.CreateRotationDegrees(degrees)); return true; }
         public bool PostScale(float sx, float sy) { Value = Value.PostConcat(SKMatrix.CreateScale(sx, sy)); return true; }
-        public bool PostTranslate(float dx, float dy) { Value = Value.PostConcat(SKMatrix.CreateTranslation(dx, dy)); return true; }
-        public bool PreRotate(float degrees) { Value = Value.PreConcat(SKMatrix.CreateRotationDegrees(degrees)); return true; }
-        public bool PreScale(float sx, float sy) { Value = Value.PreConcat(SKMatrix.CreateScale(sx, sy)); return true; }
-        public void Reset() => Value = SKMatrix.Identity;
     }
 
     public sealed class Bitmap : Java.Lang.Object, IParcelable
@@ -84,10 +76,7 @@ namespace Android.Graphics
         public SKBitmap Skia { get; }
         public int Width => Skia.Width;
         public int Height => Skia.Height;
-        public bool IsRecycled { get; private set; }
-        public void Recycle() => IsRecycled = true;
         public int GetPixel(int x, int y) => unchecked((int)(uint)Skia.GetPixel(x, y));
-        public void SetPixel(int x, int y, Color color) => Skia.SetPixel(x, y, color.ToSkia());
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
@@ -147,8 +136,6 @@ namespace Android.Graphics
         {
             Config() { }
             public static Config Argb8888 { get; } = new Config();
-            public static Config Rgb565 { get; } = new Config();
-            public static Config Alpha8 { get; } = new Config();
         }
     }
 
@@ -159,18 +146,15 @@ namespace Android.Graphics
         {
             public bool InJustDecodeBounds { get; set; }
             public int InSampleSize { get; set; }
-            public bool InMutable { get; set; }
-            public Bitmap.Config InPreferredConfig { get; set; }
             public int OutWidth { get; set; }
             public int OutHeight { get; set; }
-            public string OutMimeType { get; set; }
         }
 
         public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => DecodeByteArray(data, offset, length, null);
         public static Bitmap DecodeByteArray(byte[] data, int offset, int length, Options opts)
         {
             using var ms = new MemoryStream(data, offset, length, false);
-            return DecodeStream(ms, null, opts);
+            return DecodeStream(ms, opts);
         }
         public static Bitmap DecodeFile(string pathName) => DecodeFile(pathName, null);
         public static Bitmap DecodeFile(string pathName, Options opts)
@@ -178,7 +162,7 @@ namespace Android.Graphics
             try
             {
                 using var fs = new FileStream(pathName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
-                return DecodeStream(fs, null, opts);
+                return DecodeStream(fs, opts);
             }
             catch (IOException e) { Console.Error.WriteLine("BitmapFactory: Unable to decode stream: " + e.Message); return null; }
         }
@@ -190,9 +174,7 @@ namespace Android.Graphics
             var path = StandIn.Device.Current.Res.ImagePath(id);
             return path == null ? null : DecodeFile(path, opts);
         }
-        public static Bitmap DecodeStream(Stream stream) => DecodeStream(stream, null, null);
-
-        public static Bitmap DecodeStream(Stream stream, Android.Graphics.Rect outPadding, Options opts)
+        static Bitmap DecodeStream(Stream stream, Options opts)
         {
             var ms = new MemoryStream();
             stream.CopyTo(ms);
@@ -202,7 +184,6 @@ namespace Android.Graphics
             if (opts != null)
             {
                 opts.OutWidth = codec.Info.Width; opts.OutHeight = codec.Info.Height;
-                opts.OutMimeType = "image/" + codec.EncodedFormat.ToString().ToLowerInvariant();
                 if (opts.InJustDecodeBounds) return null;
             }
             var decoded = SKBitmap.Decode(codec, new SKImageInfo(codec.Info.Width, codec.Info.Height, SKColorType.Rgba8888, SKAlphaType.Premul));
@@ -219,11 +200,6 @@ namespace Android.Graphics
             }
             return new Bitmap(decoded);
         }
-    }
-
-    public class Rect : Java.Lang.Object
-    {
-        public int Left, Top, Right, Bottom;
     }
 }
 

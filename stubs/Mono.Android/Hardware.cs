@@ -22,7 +22,6 @@ namespace Android.Hardware
             public void Set(string key, int value) => Values[key] = value.ToString();
             public string Get(string key) => Values.TryGetValue(key, out var v) ? v : null;
             public void SetRotation(int rotation) => Values["rotation"] = rotation.ToString();
-            public string Flatten() => string.Join(";", Values);
         }
 
         readonly Device device;
@@ -58,11 +57,9 @@ namespace Android.Hardware
             return copy;
         }
         public void SetParameters(Parameters p) { Alive(); parameters = p; }
-        public int DisplayOrientation { get; private set; }
-        public void SetDisplayOrientation(int degrees) { Alive(); DisplayOrientation = degrees; }
+        public void SetDisplayOrientation(int degrees) => Alive();
         public void SetPreviewDisplay(ISurfaceHolder holder) { Alive(); display = holder as SurfaceView.SurfaceHolder; }
-        public void SetPreviewCallback(IPreviewCallback cb) { if (!released) PreviewCallback = cb; }
-        internal IPreviewCallback PreviewCallback { get; private set; }
+        public void SetPreviewCallback(IPreviewCallback cb) { }
 
         public void StartPreview()
         {

@@ -6,35 +6,21 @@ using System.Text.RegularExpressions;
 
 namespace Android.Runtime
 {
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+    public enum JniHandleOwnership { DoNotTransfer = 0 }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue | AttributeTargets.Property | AttributeTargets.Field)]
     public sealed class GeneratedEnumAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Constructor | AttributeTargets.Field)]
-    public sealed class RegisterAttribute : Attribute
-    {
-        public RegisterAttribute(string name) { Name = name; }
-        public RegisterAttribute(string name, string signature, string connector) { Name = name; Signature = signature; Connector = connector; }
-        public string Name { get; }
-        public string Signature { get; set; }
-        public string Connector { get; set; }
-        public bool DoNotGenerateAcw { get; set; }
-    }
-
-    public interface IJavaObject : IDisposable { IntPtr Handle { get; } }
 }
 
 namespace Java.Lang
 {
     /// <summary>The base of bound Java objects. Boxes plain values the app hands over as Java objects.</summary>
-    public class Object : Android.Runtime.IJavaObject
+    public class Object : IDisposable
     {
         readonly object boxed;
         public Object() { }
         public Object(IntPtr handle, Android.Runtime.JniHandleOwnership transfer) { }
         Object(object value) { boxed = value; }
-        public IntPtr Handle => IntPtr.Zero;
         public virtual void Dispose() { }
         public override string ToString() => boxed?.ToString() ?? base.ToString();
         public static implicit operator Object(int value) => new Object(value);
@@ -45,25 +31,18 @@ namespace Java.Lang
         internal static Object Box(object value) => value as Object ?? (value == null ? null : new Object(value));
     }
 
-    public class Throwable : System.Exception
-    {
-        public Throwable() { }
-        public Throwable(string message) : base(message) { }
-        public Throwable(string message, System.Exception inner) : base(message, inner) { }
-        public void PrintStackTrace() => Console.Error.WriteLine(ToString());
-    }
-    public class Exception : Throwable
+    public class Exception : System.Exception
     {
         public Exception() { }
         public Exception(string message) : base(message) { }
         public Exception(string message, System.Exception inner) : base(message, inner) { }
+        public void PrintStackTrace() => Console.Error.WriteLine(ToString());
     }
     public class RuntimeException : Exception
     {
         public RuntimeException() { }
         public RuntimeException(string message) : base(message) { }
     }
-    public class SecurityException : RuntimeException { public SecurityException(string message) : base(message) { } }
     public class IllegalStateException : RuntimeException { public IllegalStateException(string message) : base(message) { } }
     public class UnsupportedOperationException : RuntimeException { public UnsupportedOperationException(string message) : base(message) { } }
 }
@@ -99,17 +78,10 @@ namespace Java.IO
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
         public string Name => System.IO.Path.GetFileName(Path);
-        public string Parent => System.IO.Path.GetDirectoryName(AbsolutePath);
-        public File ParentFile => Parent == null ? null : new File(Parent);
         public bool IsDirectory => Directory.Exists(Path);
         public bool IsFile => System.IO.File.Exists(Path);
         public bool Exists() => IsDirectory || IsFile;
         public long Length() => IsFile ? new FileInfo(Path).Length : 0;
-        public bool Mkdir()
-        {
-            if (Exists() || !Directory.Exists(Parent)) return false;
-            Directory.CreateDirectory(Path); return true;
-        }
         public bool Mkdirs()
         {
             if (Exists()) return false;
@@ -169,20 +141,8 @@ namespace Java.Util.Regex
     {
         readonly System.Text.RegularExpressions.Regex regex;
         readonly string input;
-        System.Text.RegularExpressions.Match last;
         internal Matcher(System.Text.RegularExpressions.Regex regex, string input) { this.regex = regex; this.input = input; }
         /// <summary>True when the whole input matches.</summary>
-        public bool Matches()
-        {
-            var whole = new System.Text.RegularExpressions.Regex("^(?:" + regex + ")$", regex.Options);
-            last = whole.Match(input);
-            return last.Success;
-        }
-        public bool Find()
-        {
-            last = last == null ? regex.Match(input) : last.NextMatch();
-            return last.Success;
-        }
-        public string Group() => last != null && last.Success ? last.Value : throw new Java.Lang.IllegalStateException("No match found");
+        public bool Matches() => new System.Text.RegularExpressions.Regex("^(?:" + regex + ")$", regex.Options).IsMatch(input);
     }
 }

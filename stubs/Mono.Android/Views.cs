@@ -14,10 +14,10 @@ using StandIn;
 namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
-    [Flags] public enum WindowManagerFlags { KeepScreenOn = 0x80, Fullscreen = 0x400, ForceNotFullscreen = 0x800, Secure = 0x2000, ShowWhenLocked = 0x80000, TurnScreenOn = 0x200000 }
-    public enum WindowFeatures { OptionsPanel = 0, NoTitle = 1, Progress = 2, LeftIcon = 3, RightIcon = 4, IndeterminateProgress = 5, ContextMenu = 6, CustomTitle = 7, ActionBar = 8, ActionBarOverlay = 9, ActionModeOverlay = 10 }
-    [Flags] public enum SoftInput { StateUnspecified = 0, StateHidden = 2, StateAlwaysHidden = 3, StateVisible = 4, AdjustResize = 0x10, AdjustPan = 0x20 }
-    public enum SurfaceType { Normal = 0, Hardware = 1, Gpu = 2, PushBuffers = 3 }
+    [Flags] public enum WindowManagerFlags { KeepScreenOn = 0x80, Secure = 0x2000 }
+    public enum WindowFeatures { NoTitle = 1 }
+    [Flags] public enum SoftInput { StateUnspecified = 0 }
+    public enum SurfaceType { PushBuffers = 3 }
 
     public class InflateException : Java.Lang.RuntimeException
     {
@@ -38,7 +38,6 @@ namespace Android.Views
 
         public View(Context context) { Context = context; }
         public View(Context context, IAttributeSet attrs) : this(context) { }
-        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context) { }
         protected View(IntPtr javaReference, JniHandleOwnership transfer) { }
 
         public Context Context { get; }
@@ -46,18 +45,14 @@ namespace Android.Views
         public IViewParent Parent { get; internal set; }
         public virtual ViewStates Visibility { get; set; }
         public virtual bool Enabled { get; set; } = true;
-        public bool Clickable { get; set; } = true;
         public string ContentDescription { get; set; }
-        public Java.Lang.Object Tag { get; set; }
         public bool IsFocused { get; private set; }
         public Color? BackgroundColor { get; private set; }
-        public Android.Views.Animations.Animation Animation { get; private set; }
 
         /// <summary>Visible, and so is every parent.</summary>
         public bool IsShown => Visibility == ViewStates.Visible && (!(Parent is View p) || p.IsShown);
 
         public event EventHandler Click;
-        public event EventHandler<LongClickEventArgs> LongClick;
 
         /// <summary>The Click handlers when there are any, else the view's own behaviour.</summary>
         public virtual bool PerformClick()
@@ -65,13 +60,6 @@ namespace Android.Views
             if (Click != null) { Click(this, EventArgs.Empty); return true; }
             if (DefaultClick != null) { DefaultClick(); return true; }
             return false;
-        }
-        public bool PerformLongClick()
-        {
-            if (LongClick == null) return false;
-            var e = new LongClickEventArgs(true);
-            LongClick(this, e);
-            return e.Handled;
         }
 
         public bool RequestFocus()
@@ -81,31 +69,18 @@ namespace Android.Views
             IsFocused = true;
             return true;
         }
-        public void ClearFocus() => IsFocused = false;
 
         public virtual void SetBackgroundColor(Color color) => BackgroundColor = color;
-        public virtual void SetBackgroundResource(int resid) { }
-        public void StartAnimation(Android.Views.Animations.Animation animation) => Animation = animation;
-        public void ClearAnimation() => Animation = null;
-        public void Invalidate() { }
-        public void RequestLayout() { }
+        public void StartAnimation(Android.Views.Animations.Animation animation) { }
 
         public void SetPadding(int left, int top, int right, int bottom) => padding = new[] { left, top, right, bottom };
         public int PaddingLeft => padding[0];
-        public int PaddingTop => padding[1];
         public int PaddingRight => padding[2];
-        public int PaddingBottom => padding[3];
 
         public View FindViewById(int id) => Walk(this).FirstOrDefault(v => v.Id == id);
         public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
         public static View Inflate(Context context, int resource, ViewGroup root) => new LayoutInflater(context).Inflate(resource, root);
-
-        public class LongClickEventArgs : EventArgs
-        {
-            public LongClickEventArgs(bool handled) { Handled = handled; }
-            public bool Handled { get; set; }
-        }
 
         internal virtual IEnumerable<View> ChildViews => Enumerable.Empty<View>();
         /// <summary>What the screen print tells about the view besides its kind and id.</summary>
@@ -119,7 +94,7 @@ namespace Android.Views
                 foreach (var v in Walk(c)) yield return v;
         }
 
-        static readonly HashSet<string> Plain = new HashSet<string> { "LinearLayout", "RelativeLayout", "FrameLayout", "ScrollView", "ViewGroup" };
+        static readonly HashSet<string> Plain = new HashSet<string> { "LinearLayout", "RelativeLayout", "FrameLayout", "ViewGroup" };
 
         internal static void Print(View v, StringBuilder sb, int depth)
         {
@@ -151,7 +126,6 @@ namespace Android.Views
 
         public ViewGroup(Context context) : base(context) { }
         public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected ViewGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         internal override IEnumerable<View> ChildViews => children;
@@ -166,20 +140,9 @@ namespace Android.Views
             if (index < 0 || index > children.Count) children.Add(child); else children.Insert(index, child);
             child.Parent = this;
         }
-        public virtual void AddView(View child, LayoutParams @params) => AddView(child, -1);
         public virtual void RemoveView(View view)
         {
             if (children.Remove(view)) view.Parent = null;
-        }
-        public virtual void RemoveViewAt(int index) => RemoveView(GetChildAt(index));
-        public virtual void RemoveAllViews() { foreach (var c in children.ToList()) RemoveView(c); }
-
-        public class LayoutParams : Java.Lang.Object
-        {
-            public const int MatchParent = -1, FillParent = -1, WrapContent = -2;
-            public LayoutParams(int width, int height) { Width = width; Height = height; }
-            public int Width { get; set; }
-            public int Height { get; set; }
         }
     }
 
@@ -197,15 +160,12 @@ namespace Android.Views
     public interface IMenuItem
     {
         int ItemId { get; }
-        int GroupId { get; }
         string Title { get; }
-        bool IsVisible { get; }
     }
 
     public interface IMenu
     {
         IMenuItem Add(int groupId, int itemId, int order, string title);
-        IMenuItem FindItem(int id);
         IMenuItem GetItem(int index);
         int Size();
         void Clear();
@@ -216,11 +176,10 @@ namespace Android.Views
         internal readonly List<Item> Items = new List<Item>();
         public IMenuItem Add(int groupId, int itemId, int order, string title)
         {
-            var i = new Item { ItemId = itemId, GroupId = groupId, Title = title };
+            var i = new Item { ItemId = itemId, Title = title };
             Items.Add(i);
             return i;
         }
-        public IMenuItem FindItem(int id) => Items.FirstOrDefault(i => i.ItemId == id);
         public IMenuItem GetItem(int index) => Items[index];
         public int Size() => Items.Count;
         public void Clear() => Items.Clear();
@@ -228,9 +187,7 @@ namespace Android.Views
         internal sealed class Item : Java.Lang.Object, IMenuItem
         {
             public int ItemId { get; set; }
-            public int GroupId { get; set; }
             public string Title { get; set; }
-            public bool IsVisible { get; set; } = true;
         }
     }
 
@@ -260,7 +217,6 @@ namespace Android.Views
         internal ActionMode(Android.App.Activity activity, ICallback callback) { this.activity = activity; this.callback = callback; }
 
         public string Title { get; set; }
-        public string Subtitle { get; set; }
         public MenuInflater MenuInflater => new MenuInflater(activity);
         public IMenu Menu => menu;
         internal IEnumerable<IMenuItem> Items => menu.Items;
@@ -282,10 +238,8 @@ namespace Android.Views
         public WindowManagerFlags Flags { get; private set; }
         public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
         public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
         public bool RequestFeature(WindowFeatures featureId) => true;
         public void SetLayout(int width, int height) { }
-        public void SetSoftInputMode(SoftInput mode) { }
     }
 
     public interface ISurfaceHolderCallback
@@ -300,7 +254,6 @@ namespace Android.Views
         void AddCallback(ISurfaceHolderCallback callback);
         void RemoveCallback(ISurfaceHolderCallback callback);
         void SetType(SurfaceType type);
-        bool IsCreating { get; }
     }
 
     /// <summary>A drawing surface: its holder's callbacks run when it shows (the activity resumed) and when it goes.</summary>
@@ -323,7 +276,6 @@ namespace Android.Views
             /// <summary>What is drawn on it (the camera sets its preview here).</summary>
             internal string Showing;
             public SurfaceHolder(SurfaceView view) { this.view = view; }
-            public bool IsCreating { get; private set; }
             public void AddCallback(ISurfaceHolderCallback callback) { if (!callbacks.Contains(callback)) callbacks.Add(callback); }
             public void RemoveCallback(ISurfaceHolderCallback callback) => callbacks.Remove(callback);
             public void SetType(SurfaceType type) { }
@@ -331,11 +283,9 @@ namespace Android.Views
             {
                 if (Created) return;
                 Created = true;
-                IsCreating = true;
                 var m = view.Context.Resources.DisplayMetrics;
                 foreach (var c in callbacks.ToList()) c.SurfaceCreated(this);
                 foreach (var c in callbacks.ToList()) c.SurfaceChanged(this, Format.Rgba8888, m.WidthPixels, m.HeightPixels);
-                IsCreating = false;
             }
             internal void Destroy()
             {
@@ -353,20 +303,12 @@ namespace Android.Views.Animations
     public class Animation : Java.Lang.Object
     {
         public long Duration { get; set; }
-        public long StartOffset { get; set; }
         public bool FillAfter { get; set; }
-        public bool FillBefore { get; set; } = true;
         public bool FillEnabled { get; set; }
-        public int RepeatCount { get; set; }
     }
 
     public class TranslateAnimation : Animation
     {
-        public TranslateAnimation(float fromXDelta, float toXDelta, float fromYDelta, float toYDelta)
-        { FromXDelta = fromXDelta; ToXDelta = toXDelta; FromYDelta = fromYDelta; ToYDelta = toYDelta; }
-        public float FromXDelta { get; }
-        public float ToXDelta { get; }
-        public float FromYDelta { get; }
-        public float ToYDelta { get; }
+        public TranslateAnimation(float fromXDelta, float toXDelta, float fromYDelta, float toYDelta) { }
     }
 }

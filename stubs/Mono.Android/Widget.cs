@@ -15,19 +15,15 @@ using StandIn;
 namespace Android.Widget
 {
     public enum ToastLength { Short = 0, Long = 1 }
-    public enum ChoiceMode { None = 0, Single = 1, Multiple = 2, MultipleModal = 3 }
-    public enum Orientation { Horizontal = 0, Vertical = 1 }
+    public enum ChoiceMode { None = 0, Single = 1 }
 
     public class Toast : Java.Lang.Object
     {
-        string text;
-        Toast(string text, ToastLength duration) { this.text = text; Duration = duration; }
-        public ToastLength Duration { get; set; }
-        public static Toast MakeText(Context context, string text, [GeneratedEnum] ToastLength duration) => new Toast(text, duration);
-        public static Toast MakeText(Context context, int resId, [GeneratedEnum] ToastLength duration) => new Toast(context.GetString(resId), duration);
-        public void SetText(string s) => text = s;
+        readonly string text;
+        Toast(string text) { this.text = text; }
+        public static Toast MakeText(Context context, string text, [GeneratedEnum] ToastLength duration) => new Toast(text);
+        public static Toast MakeText(Context context, int resId, [GeneratedEnum] ToastLength duration) => new Toast(context.GetString(resId));
         public void Show() => Device.Current.AddToast(text);
-        public void Cancel() { }
     }
 
     public class TextView : View
@@ -35,16 +31,12 @@ namespace Android.Widget
         string text = "";
         public TextView(Context context) : base(context) { }
         public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public virtual string Text { get => text; set => text = value ?? ""; }
         public string Hint { get; set; }
         public InputTypes InputType { get; set; }
-        public float TextSize { get; set; } = 14;
-        public Color CurrentTextColor { get; private set; } = Color.Black;
-        public void SetText(int resid) => Text = Context.GetString(resid);
-        public void SetTextSize([GeneratedEnum] ComplexUnitType unit, float size) => TextSize = size;
-        public void SetTextColor(Color color) => CurrentTextColor = color;
+        public void SetTextSize([GeneratedEnum] ComplexUnitType unit, float size) { }
+        public void SetTextColor(Color color) { }
 
         bool Secret
         {
@@ -97,11 +89,6 @@ namespace Android.Widget
         }
         internal override string Describe() => (Checked ? "[x] " : "[ ] ") + base.Describe();
     }
-    public class CheckBox : CompoundButton
-    {
-        public CheckBox(Context context) : base(context) { }
-        public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
     public class Switch : CompoundButton
     {
         public Switch(Context context) : base(context) { }
@@ -113,11 +100,9 @@ namespace Android.Widget
         string image;
         public ImageView(Context context) : base(context) { }
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        /// <summary>The bitmap it shows, if it was given one.</summary>
-        public Bitmap ShownBitmap { get; private set; }
-        public void SetImageBitmap(Bitmap bm) { ShownBitmap = bm; image = bm == null ? null : "bitmap " + bm.Width + "x" + bm.Height; }
-        public void SetImageResource(int resId) { ShownBitmap = null; image = Device.Current.Res.Name("Drawable", resId) ?? Device.Current.Res.Name("Mipmap", resId) ?? "#" + resId; }
-        public void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) { ShownBitmap = null; image = drawable?.Name; }
+        public void SetImageBitmap(Bitmap bm) => image = bm == null ? null : "bitmap " + bm.Width + "x" + bm.Height;
+        public void SetImageResource(int resId) => image = Device.Current.Res.Name("Drawable", resId) ?? Device.Current.Res.Name("Mipmap", resId) ?? "#" + resId;
+        public void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) => image = drawable?.Name;
         internal override string Describe() => (base.Describe() + (image != null ? " [" + image + "]" : "")).Trim();
     }
     public class ImageButton : ImageView
@@ -130,7 +115,6 @@ namespace Android.Widget
     {
         public LinearLayout(Context context) : base(context) { }
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Orientation Orientation { get; set; }
     }
     public class RelativeLayout : ViewGroup
     {
@@ -141,11 +125,6 @@ namespace Android.Widget
     {
         public FrameLayout(Context context) : base(context) { }
         public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-    public class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context) : base(context) { }
-        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public interface IListAdapter
@@ -158,16 +137,12 @@ namespace Android.Widget
 
     public abstract class BaseAdapter : Java.Lang.Object, IListAdapter
     {
-        internal event EventHandler Changed;
         protected BaseAdapter() { }
         public abstract int Count { get; }
         public abstract Java.Lang.Object GetItem(int position);
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public virtual bool HasStableIds => false;
-        public virtual bool IsEmpty => Count == 0;
-        public virtual void NotifyDataSetChanged() => Changed?.Invoke(this, EventArgs.Empty);
-        public virtual void NotifyDataSetInvalidated() => Changed?.Invoke(this, EventArgs.Empty);
+        public virtual void NotifyDataSetChanged() { }
     }
 
     public abstract class BaseAdapter<T> : BaseAdapter
@@ -178,7 +153,6 @@ namespace Android.Widget
 
     public abstract class AdapterView : ViewGroup
     {
-        public const int InvalidPosition = -1;
         protected AdapterView(Context context) : base(context) { }
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
@@ -227,14 +201,9 @@ namespace Android.Widget
 
         public IListAdapter Adapter { get => adapter; set => adapter = value; }
         public ChoiceMode ChoiceMode { get; set; }
-        public int CheckedItemPosition { get; private set; } = InvalidPosition;
 
         View Row(int position) => adapter.GetView(position, null, this);
-        internal void PerformItemClick(int position)
-        {
-            if (ChoiceMode == ChoiceMode.Single) CheckedItemPosition = position;
-            PerformItemClick(Row(position), position, adapter.GetItemId(position));
-        }
+        internal void PerformItemClick(int position) => PerformItemClick(Row(position), position, adapter.GetItemId(position));
         internal void PerformItemLongClick(int position) => PerformItemLongClick(Row(position), position, adapter.GetItemId(position));
 
         internal override void PrintMore(StringBuilder sb, int depth)
@@ -258,10 +227,6 @@ namespace Android.Webkit
     {
         public bool JavaScriptEnabled { get; set; }
         public bool BuiltInZoomControls { get; set; }
-        public bool DisplayZoomControls { get; set; } = true;
-        public bool DomStorageEnabled { get; set; }
-        public bool LoadWithOverviewMode { get; set; }
-        public bool UseWideViewPort { get; set; }
     }
 
     /// <summary>Records the address it is told to load; loads nothing.</summary>
