@@ -38,7 +38,6 @@ namespace Android.Views
 
         public View(Context context) { Context = context; }
         public View(Context context, IAttributeSet attrs) : this(context) { }
-        protected View(IntPtr javaReference, JniHandleOwnership transfer) { }
 
         public Context Context { get; }
         public virtual int Id { get; set; } = NoId;
@@ -126,7 +125,6 @@ namespace Android.Views
 
         public ViewGroup(Context context) : base(context) { }
         public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected ViewGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         internal override IEnumerable<View> ChildViews => children;
         public int ChildCount => children.Count;
@@ -260,7 +258,6 @@ namespace Android.Views
     public class SurfaceView : View
     {
         readonly SurfaceHolder holder;
-        public SurfaceView(Context context) : base(context) { holder = new SurfaceHolder(this); }
         public SurfaceView(Context context, IAttributeSet attrs) : base(context, attrs) { holder = new SurfaceHolder(this); }
 
         public ISurfaceHolder Holder => holder;

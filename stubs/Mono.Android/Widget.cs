@@ -58,7 +58,6 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { }
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
@@ -70,7 +69,6 @@ namespace Android.Widget
 
     public class CompoundButton : Button
     {
-        public CompoundButton(Context context) : base(context) { }
         public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
         /// <summary>Toggles, then runs the Click handlers, as Android's CompoundButton does.</summary>
         public override bool PerformClick() { Toggle(); base.PerformClick(); return true; }
@@ -91,14 +89,12 @@ namespace Android.Widget
     }
     public class Switch : CompoundButton
     {
-        public Switch(Context context) : base(context) { }
         public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class ImageView : View
     {
         string image;
-        public ImageView(Context context) : base(context) { }
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public void SetImageBitmap(Bitmap bm) => image = bm == null ? null : "bitmap " + bm.Width + "x" + bm.Height;
         public void SetImageResource(int resId) => image = Device.Current.Res.Name("Drawable", resId) ?? Device.Current.Res.Name("Mipmap", resId) ?? "#" + resId;
@@ -107,7 +103,6 @@ namespace Android.Widget
     }
     public class ImageButton : ImageView
     {
-        public ImageButton(Context context) : base(context) { }
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
@@ -124,7 +119,6 @@ namespace Android.Widget
     public class FrameLayout : ViewGroup
     {
         public FrameLayout(Context context) : base(context) { }
-        public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public interface IListAdapter
@@ -153,7 +147,6 @@ namespace Android.Widget
 
     public abstract class AdapterView : ViewGroup
     {
-        protected AdapterView(Context context) : base(context) { }
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
@@ -196,7 +189,6 @@ namespace Android.Widget
     public class ListView : AdapterView
     {
         IListAdapter adapter;
-        public ListView(Context context) : base(context) { }
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public IListAdapter Adapter { get => adapter; set => adapter = value; }
@@ -232,7 +224,6 @@ namespace Android.Webkit
     /// <summary>Records the address it is told to load; loads nothing.</summary>
     public class WebView : View
     {
-        public WebView(Context context) : base(context) { }
         public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public WebSettings Settings { get; } = new WebSettings();
         public string Url { get; private set; }
