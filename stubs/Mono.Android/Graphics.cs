@@ -57,7 +57,6 @@ namespace Android.Graphics
         public override int GetHashCode() => (int)argb;
         public static bool operator ==(Color a, Color b) => a.argb == b.argb;
         public static bool operator !=(Color a, Color b) => a.argb != b.argb;
-        public override string ToString() => "#" + argb.ToString("X8");
     }
 
     /// <summary>The transformations Bitmap.CreateBitmap applies (post-concatenated, as Android's Matrix does).</summary>
@@ -76,7 +75,6 @@ namespace Android.Graphics
         public SKBitmap Skia { get; }
         public int Width => Skia.Width;
         public int Height => Skia.Height;
-        public int GetPixel(int x, int y) => unchecked((int)(uint)Skia.GetPixel(x, y));
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
@@ -93,7 +91,6 @@ namespace Android.Graphics
             b.Erase(SKColors.Transparent);
             return new Bitmap(b);
         }
-        public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height) => CreateBitmap(source, x, y, width, height, null, false);
         /// <summary>The (x, y, width, height) part of source, transformed by m; the result's size is the transformed bounds.</summary>
         public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
         {
@@ -128,8 +125,6 @@ namespace Android.Graphics
             internal readonly SKEncodedImageFormat Skia;
             CompressFormat(SKEncodedImageFormat f) { Skia = f; }
             public static CompressFormat Png { get; } = new CompressFormat(SKEncodedImageFormat.Png);
-            public static CompressFormat Jpeg { get; } = new CompressFormat(SKEncodedImageFormat.Jpeg);
-            public static CompressFormat Webp { get; } = new CompressFormat(SKEncodedImageFormat.Webp);
         }
 
         public sealed class Config : Java.Lang.Object

@@ -19,8 +19,6 @@ namespace Android.Hardware
         {
             internal readonly Dictionary<string, string> Values = new Dictionary<string, string>();
             public void Set(string key, string value) => Values[key] = value;
-            public void Set(string key, int value) => Values[key] = value.ToString();
-            public string Get(string key) => Values.TryGetValue(key, out var v) ? v : null;
             public void SetRotation(int rotation) => Values["rotation"] = rotation.ToString();
         }
 

@@ -24,10 +24,7 @@ namespace Java.Lang
         public virtual void Dispose() { }
         public override string ToString() => boxed?.ToString() ?? base.ToString();
         public static implicit operator Object(int value) => new Object(value);
-        public static implicit operator Object(long value) => new Object(value);
         public static explicit operator int(Object value) => Convert.ToInt32(value.boxed);
-        public static explicit operator long(Object value) => Convert.ToInt64(value.boxed);
-        public static explicit operator string(Object value) => value?.boxed?.ToString();
         internal static Object Box(object value) => value as Object ?? (value == null ? null : new Object(value));
     }
 
@@ -40,7 +37,6 @@ namespace Java.Lang
     }
     public class RuntimeException : Exception
     {
-        public RuntimeException() { }
         public RuntimeException(string message) : base(message) { }
     }
     public class IllegalStateException : RuntimeException { public IllegalStateException(string message) : base(message) { } }
@@ -51,7 +47,6 @@ namespace Java.IO
 {
     public class IOException : Java.Lang.Exception
     {
-        public IOException() { }
         public IOException(string message) : base(message) { }
         public IOException(string message, System.Exception inner) : base(message, inner) { }
     }
@@ -77,11 +72,9 @@ namespace Java.IO
 
         public string Path { get; }
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
-        public string Name => System.IO.Path.GetFileName(Path);
         public bool IsDirectory => Directory.Exists(Path);
         public bool IsFile => System.IO.File.Exists(Path);
         public bool Exists() => IsDirectory || IsFile;
-        public long Length() => IsFile ? new FileInfo(Path).Length : 0;
         public bool Mkdirs()
         {
             if (Exists()) return false;
@@ -99,7 +92,6 @@ namespace Java.IO
     public abstract class OutputStream : Java.Lang.Object
     {
         public abstract void Write(byte[] buffer, int offset, int count);
-        public void Write(byte[] buffer) => Write(buffer, 0, buffer.Length);
         public virtual void Flush() { }
         public virtual void Close() { }
     }

@@ -111,7 +111,6 @@ namespace Android.Util
         public bool Get(int key) => map.TryGetValue(key, out var v) && v;
         public void Put(int key, bool value) => map[key] = value;
         public void Delete(int key) => map.Remove(key);
-        public void Clear() => map.Clear();
         public int Size() => map.Count;
         public int KeyAt(int index) => map.Keys[index];
         public bool ValueAt(int index) => map.Values[index];

@@ -164,9 +164,6 @@ namespace Android.Views
     public interface IMenu
     {
         IMenuItem Add(int groupId, int itemId, int order, string title);
-        IMenuItem GetItem(int index);
-        int Size();
-        void Clear();
     }
 
     sealed class Menu : Java.Lang.Object, IMenu
@@ -178,9 +175,6 @@ namespace Android.Views
             Items.Add(i);
             return i;
         }
-        public IMenuItem GetItem(int index) => Items[index];
-        public int Size() => Items.Count;
-        public void Clear() => Items.Clear();
 
         internal sealed class Item : Java.Lang.Object, IMenuItem
         {
@@ -218,7 +212,6 @@ namespace Android.Views
         public MenuInflater MenuInflater => new MenuInflater(activity);
         public IMenu Menu => menu;
         internal IEnumerable<IMenuItem> Items => menu.Items;
-        public void Invalidate() => callback.OnPrepareActionMode(this, menu);
         public void Finish()
         {
             if (finished) return;
