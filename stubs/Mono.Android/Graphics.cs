@@ -85,12 +85,6 @@ namespace Android.Graphics
             return true;
         }
 
-        public static Bitmap CreateBitmap(int width, int height, Config config)
-        {
-            var b = new SKBitmap(new SKImageInfo(width, height, SKColorType.Rgba8888, SKAlphaType.Premul));
-            b.Erase(SKColors.Transparent);
-            return new Bitmap(b);
-        }
         /// <summary>The (x, y, width, height) part of source, transformed by m; the result's size is the transformed bounds.</summary>
         public static Bitmap CreateBitmap(Bitmap source, int x, int y, int width, int height, Matrix m, bool filter)
         {
@@ -125,12 +119,6 @@ namespace Android.Graphics
             internal readonly SKEncodedImageFormat Skia;
             CompressFormat(SKEncodedImageFormat f) { Skia = f; }
             public static CompressFormat Png { get; } = new CompressFormat(SKEncodedImageFormat.Png);
-        }
-
-        public sealed class Config : Java.Lang.Object
-        {
-            Config() { }
-            public static Config Argb8888 { get; } = new Config();
         }
     }
 

@@ -1,7 +1,6 @@
 // Stand-in for Mono.Android's Android.Hardware.Camera (the old camera API): the device has
 // Device.Cameras cameras (0 faces back, 1 front); a picture is the file the `camera FILE` command
 // named, or a plain grey test picture when none was named.
-using System;
 using System.Collections.Generic;
 using Android.Views;
 using SkiaSharp;

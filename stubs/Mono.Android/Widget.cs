@@ -1,7 +1,6 @@
 // Stand-in for Mono.Android's Android.Widget (text views, buttons, images, layouts, lists with
 // adapters, toasts) and Android.Webkit (a WebView that records the address it is told to load).
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Android.Content;
