@@ -133,11 +133,10 @@ namespace Android.Graphics
             public int OutHeight { get; set; }
         }
 
-        public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => DecodeByteArray(data, offset, length, null);
-        public static Bitmap DecodeByteArray(byte[] data, int offset, int length, Options opts)
+        public static Bitmap DecodeByteArray(byte[] data, int offset, int length)
         {
             using var ms = new MemoryStream(data, offset, length, false);
-            return DecodeStream(ms, opts);
+            return DecodeStream(ms, null);
         }
         public static Bitmap DecodeFile(string pathName) => DecodeFile(pathName, null);
         public static Bitmap DecodeFile(string pathName, Options opts)
@@ -151,11 +150,10 @@ namespace Android.Graphics
         }
         public static Task<Bitmap> DecodeFileAsync(string pathName) => Task.Run(() => DecodeFile(pathName));
         public static Task<Bitmap> DecodeFileAsync(string pathName, Options opts) => Task.Run(() => DecodeFile(pathName, opts));
-        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id) => DecodeResource(res, id, null);
-        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id, Options opts)
+        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id)
         {
             var path = StandIn.Device.Current.Res.ImagePath(id);
-            return path == null ? null : DecodeFile(path, opts);
+            return path == null ? null : DecodeFile(path);
         }
         static Bitmap DecodeStream(Stream stream, Options opts)
         {

@@ -30,7 +30,6 @@ namespace Java.Lang
 
     public class Exception : System.Exception
     {
-        public Exception() { }
         public Exception(string message) : base(message) { }
         public Exception(string message, System.Exception inner) : base(message, inner) { }
         public void PrintStackTrace() => Console.Error.WriteLine(ToString());

@@ -224,11 +224,9 @@ namespace Android.Views
 
     public class Window : Java.Lang.Object
     {
-        internal Window(Context context) { Context = context; }
-        public Context Context { get; }
-        public WindowManagerFlags Flags { get; private set; }
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
-        public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
+        internal Window(Context context) { }
+        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { }
+        public void AddFlags(WindowManagerFlags flags) { }
         public bool RequestFeature(WindowFeatures featureId) => true;
         public void SetLayout(int width, int height) { }
     }

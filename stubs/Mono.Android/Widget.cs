@@ -226,8 +226,7 @@ namespace Android.Webkit
         public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public WebSettings Settings { get; } = new WebSettings();
         public string Url { get; private set; }
-        public WebViewClient WebViewClient { get; private set; }
-        public void SetWebViewClient(WebViewClient client) => WebViewClient = client;
+        public void SetWebViewClient(WebViewClient client) { }
         public void LoadUrl(string url) => Url = url;
         internal override string Describe() => ("url=" + (Url ?? "(none)") + " " + base.Describe()).Trim();
     }
