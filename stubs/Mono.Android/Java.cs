@@ -51,7 +51,6 @@ namespace Java.IO
     }
     public class FileNotFoundException : IOException
     {
-        public FileNotFoundException(string message) : base(message) { }
         public FileNotFoundException(string message, System.Exception inner) : base(message, inner) { }
     }
 
@@ -78,12 +77,6 @@ namespace Java.IO
         {
             if (Exists()) return false;
             Directory.CreateDirectory(Path); return true;
-        }
-        public bool Delete()
-        {
-            if (IsFile) { System.IO.File.Delete(Path); return true; }
-            if (IsDirectory && Directory.GetFileSystemEntries(Path).Length == 0) { Directory.Delete(Path); return true; }
-            return false;
         }
         public override string ToString() => Path;
     }
