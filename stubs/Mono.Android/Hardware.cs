@@ -1,7 +1,6 @@
 // Stand-in for Mono.Android's Android.Hardware.Camera (the old camera API): the device has
 // Device.Cameras cameras (0 faces back, 1 front); a picture is the file the `camera FILE` command
 // named, or a plain grey test picture when none was named.
-using System;
 using System.Collections.Generic;
 using Android.Views;
 using SkiaSharp;
@@ -19,10 +18,7 @@ namespace Android.Hardware
         {
             internal readonly Dictionary<string, string> Values = new Dictionary<string, string>();
             public void Set(string key, string value) => Values[key] = value;
-            public void Set(string key, int value) => Values[key] = value.ToString();
-            public string Get(string key) => Values.TryGetValue(key, out var v) ? v : null;
             public void SetRotation(int rotation) => Values["rotation"] = rotation.ToString();
-            public string Flatten() => string.Join(";", Values);
         }
 
         readonly Device device;
@@ -58,11 +54,9 @@ namespace Android.Hardware
             return copy;
         }
         public void SetParameters(Parameters p) { Alive(); parameters = p; }
-        public int DisplayOrientation { get; private set; }
-        public void SetDisplayOrientation(int degrees) { Alive(); DisplayOrientation = degrees; }
+        public void SetDisplayOrientation(int degrees) => Alive();
         public void SetPreviewDisplay(ISurfaceHolder holder) { Alive(); display = holder as SurfaceView.SurfaceHolder; }
-        public void SetPreviewCallback(IPreviewCallback cb) { if (!released) PreviewCallback = cb; }
-        internal IPreviewCallback PreviewCallback { get; private set; }
+        public void SetPreviewCallback(IPreviewCallback cb) { }
 
         public void StartPreview()
         {
