@@ -6,7 +6,6 @@
 // hold ID N, menu ID, back, date YYYY-MM-DD, allow, deny, camera FILE, scan [TEXT], draw X,Y X,Y ...,
 // push TYPE JSON, notification N [ACTION], network on|off, location LAT LON, wait MS, quit.
 using System;
-using System.IO;
 
 static class Program
 {

@@ -22,89 +22,27 @@ namespace Android.App
         public string Label { get; set; }
         public string Theme { get; set; }
         public string Icon { get; set; }
-        public string RoundIcon { get; set; }
-        public string Name { get; set; }
         public bool MainLauncher { get; set; }
-        public bool NoHistory { get; set; }
         public bool ExcludeFromRecents { get; set; }
-        public bool Exported { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
-        public LaunchMode LaunchMode { get; set; }
-        public SoftInput WindowSoftInputMode { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ApplicationAttribute : Attribute
-    {
-        public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
-        public string Name { get; set; }
-        public bool AllowBackup { get; set; }
-        public bool Debuggable { get; set; }
-        public bool LargeHeap { get; set; }
-    }
+    public sealed class ApplicationAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ServiceAttribute : Attribute
-    {
-        public string Name { get; set; }
-        public string Label { get; set; }
-        public string Permission { get; set; }
-        public bool Enabled { get; set; }
-        public bool Exported { get; set; }
-    }
+    public sealed class ServiceAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class IntentFilterAttribute : Attribute
     {
-        public IntentFilterAttribute(string[] actions) { Actions = actions ?? new string[0]; }
+        public IntentFilterAttribute(string[] actions) { Actions = actions; }
         public string[] Actions { get; }
         public string[] Categories { get; set; }
-        public string DataScheme { get; set; }
-        public string DataHost { get; set; }
-        public string DataMimeType { get; set; }
-        public string Label { get; set; }
-        public int Priority { get; set; }
     }
 
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class MetaDataAttribute : Attribute
-    {
-        public MetaDataAttribute(string name) { Name = name; }
-        public string Name { get; }
-        public string Value { get; set; }
-        public string Resource { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class UsesPermissionAttribute : Attribute
-    {
-        public UsesPermissionAttribute() { }
-        public UsesPermissionAttribute(string name) { Name = name; }
-        public string Name { get; set; }
-        public int MaxSdkVersion { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class PermissionAttribute : Attribute
-    {
-        public string Name { get; set; }
-        public string Label { get; set; }
-        public Protection ProtectionLevel { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class UsesFeatureAttribute : Attribute
-    {
-        public UsesFeatureAttribute() { }
-        public UsesFeatureAttribute(string name) { Name = name; }
-        public string Name { get; set; }
-        public bool Required { get; set; }
-    }
-
-    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+    public enum Result { Canceled = 0, Ok = -1 }
 
     public class Application : ContextWrapper
     {
@@ -113,7 +51,6 @@ namespace Android.App
         /// <summary>The running application.</summary>
         public static Context Context => Device.Current?.Application;
         public virtual void OnCreate() { }
-        public virtual void OnTerminate() { }
         public override Context ApplicationContext => this;
     }
 
@@ -123,8 +60,6 @@ namespace Android.App
         internal Life State;
         internal Activity ResultTo;
         internal int RequestCode = -1;
-        internal Result ResultCode = Result.Canceled;
-        internal Intent ResultData;
         internal bool NoHistory;
         internal View ContentRoot;
         internal readonly List<Dialog> Dialogs = new List<Dialog>();
@@ -144,12 +79,9 @@ namespace Android.App
         public Intent Intent { get; set; }
         public virtual Window Window => window ??= new Window(this);
         public virtual LayoutInflater LayoutInflater => inflater ??= new LayoutInflater(this);
-        public virtual MenuInflater MenuInflater => new MenuInflater(this);
         public Application Application => Device.Application;
         public bool IsFinishing { get; private set; }
         public bool IsDestroyed => State == Life.Destroyed;
-        public string Title { get; set; }
-        public Activity Parent => null;
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
@@ -212,11 +144,8 @@ namespace Android.App
             IsFinishing = true;
             Device.Finish(this);
         }
-        public void SetResult([GeneratedEnum] Result resultCode) { ResultCode = resultCode; }
-        public void SetResult([GeneratedEnum] Result resultCode, Intent data) { ResultCode = resultCode; ResultData = data; }
 
         public virtual void StartActivityForResult(Intent intent, int requestCode) => Device.StartActivity(this, intent, requestCode);
-        public void StartActivityForResult(Type activityType, int requestCode) => StartActivityForResult(new Intent(this, activityType), requestCode);
 
         /// <summary>Runs now when on the UI thread, else posts to it.</summary>
         public void RunOnUiThread(System.Action action)
@@ -245,11 +174,6 @@ namespace Android.App
             OnPrepareDialog(id, d);
             d.Show();
         }
-        [Obsolete] public void DismissDialog(int id)
-        {
-            if (!managedDialogs.TryGetValue(id, out var d)) throw new ArgumentException("no dialog with id " + id + " was ever shown via Activity#showDialog");
-            d.Dismiss();
-        }
 
         public void RequestPermissions(string[] permissions, int requestCode) => Device.RequestPermissions(this, permissions, requestCode);
         public bool ShouldShowRequestPermissionRationale(string permission) => Device.Permissions.ShowRationale(permission);
@@ -265,25 +189,17 @@ namespace Android.App
     public abstract class Service : ContextWrapper
     {
         internal int StartId;
-        protected Service() { }
-        protected Service(IntPtr javaReference, JniHandleOwnership transfer) { }
         public virtual void OnCreate() { }
         [return: GeneratedEnum]
         public virtual StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
-        public abstract IBinder OnBind(Intent intent);
-        public virtual void OnDestroy() { }
-        public void StopSelf() { }
     }
 
     /// <summary>Handles each start's intent on a worker thread, one at a time.</summary>
     public abstract class IntentService : Service
     {
         readonly object gate = new object();
-        protected IntentService() { }
         protected IntentService(string name) { }
-        protected IntentService(IntPtr javaReference, JniHandleOwnership transfer) { }
         protected abstract void OnHandleIntent(Intent intent);
-        public override IBinder OnBind(Intent intent) => null;
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
             var device = Device;
@@ -298,7 +214,7 @@ namespace Android.App
         }
     }
 
-    public class Dialog : Java.Lang.Object, IDialogInterface
+    public class Dialog : Java.Lang.Object
     {
         Activity owner;
         Window window;
@@ -307,22 +223,14 @@ namespace Android.App
         internal View Content;
 
         public Dialog(Context context) { Context = context; }
-        public Dialog(Context context, int themeResId) { Context = context; }
 
         public Context Context { get; }
         public Window Window => window ??= new Window(Context);
         public bool IsShowing { get; private set; }
-        public event EventHandler DismissEvent;
-        public event EventHandler CancelEvent;
-        public event EventHandler ShowEvent;
 
         public void SetCancelable(bool flag) => Cancelable = flag;
         public void SetCanceledOnTouchOutside(bool cancel) { }
         public virtual void SetTitle(string title) => TitleText = title;
-        public void SetContentView(View view) => Content = view;
-        public void SetContentView(int layoutResID) => Content = new LayoutInflater(Context).Inflate(layoutResID, null);
-        public View FindViewById(int id) => Views().FirstOrDefault(v => v.Id == id);
-        public T FindViewById<T>(int id) where T : View => (T)FindViewById(id);
 
         public virtual void Show()
         {
@@ -333,21 +241,14 @@ namespace Android.App
                 throw new WindowManagerBadTokenException("Unable to add window -- token null is not valid; is your activity running?");
             owner.Dialogs.Add(this);
             IsShowing = true;
-            ShowEvent?.Invoke(this, EventArgs.Empty);
         }
         public virtual void Dismiss()
         {
             if (!IsShowing) return;
             IsShowing = false;
             owner?.Dialogs.Remove(this);
-            DismissEvent?.Invoke(this, EventArgs.Empty);
         }
-        public void Cancel()
-        {
-            if (IsShowing) CancelEvent?.Invoke(this, EventArgs.Empty);
-            Dismiss();
-        }
-        public void Hide() => Dismiss();
+        public void Cancel() => Dismiss();
 
         internal virtual IEnumerable<View> Views() => Content == null ? Enumerable.Empty<View>() : View.Walk(Content);
         internal virtual void PrintBody(StringBuilder sb) { if (Content != null) View.Print(Content, sb, 1); }
@@ -364,13 +265,11 @@ namespace Android.App
     {
         internal string Message;
         internal string[] Items;
-        internal bool SingleChoice;
         internal int CheckedItem = -1;
         internal EventHandler<DialogClickEventArgs> ItemHandler;
         readonly Dictionary<DialogButtonType, Button> buttons = new Dictionary<DialogButtonType, Button>();
 
         protected AlertDialog(Context context) : base(context) { }
-        protected AlertDialog(Context context, int themeResId) : base(context) { }
 
         public void SetMessage(string message) => Message = message;
         public void SetView(View view) => Content = view;
@@ -386,9 +285,8 @@ namespace Android.App
 
         internal void ChooseItem(int n)
         {
-            if (SingleChoice) CheckedItem = n;
+            CheckedItem = n;
             ItemHandler?.Invoke(this, new DialogClickEventArgs(n));
-            if (!SingleChoice) Dismiss();
         }
 
         internal override IEnumerable<View> Views() => base.Views().Concat(buttons.Values);
@@ -398,7 +296,7 @@ namespace Android.App
             base.PrintBody(sb);
             if (Items != null)
                 for (int i = 0; i < Items.Length; i++)
-                    sb.Append("  item ").Append(i).Append(SingleChoice ? (i == CheckedItem ? " (o) " : " ( ) ") : ": ").AppendLine(Items[i]);
+                    sb.Append("  item ").Append(i).Append(i == CheckedItem ? " (o) " : " ( ) ").AppendLine(Items[i]);
             foreach (var kv in buttons.OrderBy(b => -(int)b.Key))
                 if (kv.Value.Visibility == ViewStates.Visible)
                     sb.Append("  button ").Append(kv.Key.ToString().ToLowerInvariant()).Append(" \"").Append(kv.Value.Text).Append('"')
@@ -411,7 +309,6 @@ namespace Android.App
             string title, message;
             View view;
             string[] items;
-            bool singleChoice;
             int checkedItem = -1;
             bool cancelable = true;
             EventHandler<DialogClickEventArgs> itemHandler;
@@ -419,22 +316,16 @@ namespace Android.App
 
             public Builder(Context context) { this.context = context; }
             public Builder(Context context, int themeResId) { this.context = context; }
-            public Context Context => context;
 
             public Builder SetTitle(string title) { this.title = title; return this; }
-            public Builder SetTitle(int titleId) { title = context.GetString(titleId); return this; }
             public Builder SetMessage(string message) { this.message = message; return this; }
-            public Builder SetMessage(int messageId) { message = context.GetString(messageId); return this; }
             public Builder SetView(View view) { this.view = view; return this; }
-            public Builder SetView(int layoutResId) { view = new LayoutInflater(context).Inflate(layoutResId, null); return this; }
             public Builder SetCancelable(bool cancelable) { this.cancelable = cancelable; return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(DialogButtonType.Positive, text, handler);
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(DialogButtonType.Negative, text, handler);
             public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) => Button(DialogButtonType.Neutral, text, handler);
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler)
-            { this.items = items; singleChoice = false; itemHandler = handler; return this; }
             public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler)
-            { this.items = items; singleChoice = true; this.checkedItem = checkedItem; itemHandler = handler; return this; }
+            { this.items = items; this.checkedItem = checkedItem; itemHandler = handler; return this; }
 
             Builder Button(DialogButtonType which, string text, EventHandler<DialogClickEventArgs> handler)
             {
@@ -449,7 +340,7 @@ namespace Android.App
                 d.SetTitle(title);
                 d.Message = message;
                 d.Content = view;
-                d.Items = items; d.SingleChoice = singleChoice; d.CheckedItem = checkedItem; d.ItemHandler = itemHandler;
+                d.Items = items; d.CheckedItem = checkedItem; d.ItemHandler = itemHandler;
                 d.SetCancelable(cancelable);
                 foreach (var b in buttons) d.SetButton((int)b.Item1, b.Item2, b.Item3);
                 return d;
@@ -460,18 +351,14 @@ namespace Android.App
 
     public class DatePickerDialog : AlertDialog
     {
-        readonly EventHandler<DateSetEventArgs> callBack;
         public DateTime DateTime { get; private set; }
 
         public DatePickerDialog(Context context, EventHandler<DateSetEventArgs> callBack, int year, int monthOfYear, int dayOfMonth) : base(context)
         {
-            this.callBack = callBack;
-            UpdateDate(year, monthOfYear, dayOfMonth);
+            DateTime = new DateTime(year, monthOfYear + 1, dayOfMonth);
             SetButton((int)DialogButtonType.Positive, "OK", (s, e) => callBack?.Invoke(this, new DateSetEventArgs(DateTime)));
             SetButton((int)DialogButtonType.Negative, "Cancel", null);
         }
-
-        public void UpdateDate(int year, int monthOfYear, int dayOfMonth) => DateTime = new DateTime(year, monthOfYear + 1, dayOfMonth);
 
         internal void Pick(DateTime date)
         {
@@ -489,30 +376,25 @@ namespace Android.App
         {
             public DateSetEventArgs(DateTime date) { Date = date; }
             public DateTime Date { get; }
-            public int Year => Date.Year;
-            public int MonthOfYear => Date.Month - 1;
-            public int DayOfMonth => Date.Day;
         }
     }
 
-    [Flags] public enum PendingIntentFlags { OneShot = 0x40000000, NoCreate = 0x20000000, CancelCurrent = 0x10000000, UpdateCurrent = 0x8000000, Immutable = 0x4000000, Mutable = 0x2000000 }
+    [Flags] public enum PendingIntentFlags { UpdateCurrent = 0x8000000 }
 
     /// <summary>An intent to send later on the app's behalf. Like Android, asking again for the same kind,
     /// request code and intent (extras aside) gives the same PendingIntent; UpdateCurrent replaces its extras.</summary>
     public sealed class PendingIntent : Java.Lang.Object
     {
-        enum Kind { Activity, Broadcast, Service }
+        enum Kind { Activity, Broadcast }
         readonly Kind kind;
         readonly int requestCode;
-        readonly PendingIntentFlags flags;
-        Intent intent;
+        readonly Intent intent;
 
-        PendingIntent(Kind kind, int requestCode, Intent intent, PendingIntentFlags flags)
-        { this.kind = kind; this.requestCode = requestCode; this.intent = new Intent(intent); this.flags = flags; }
+        PendingIntent(Kind kind, int requestCode, Intent intent)
+        { this.kind = kind; this.requestCode = requestCode; this.intent = new Intent(intent); }
 
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => Get(Kind.Activity, requestCode, intent, flags);
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => Get(Kind.Broadcast, requestCode, intent, flags);
-        public static PendingIntent GetService(Context context, int requestCode, Intent intent, [GeneratedEnum] PendingIntentFlags flags) => Get(Kind.Service, requestCode, intent, flags);
 
         static PendingIntent Get(Kind kind, int requestCode, Intent intent, PendingIntentFlags flags)
         {
@@ -520,14 +402,12 @@ namespace Android.App
             lock (all)
             {
                 var same = all.FirstOrDefault(p => p.kind == kind && p.requestCode == requestCode && p.intent.FilterEquals(intent));
-                if (same != null && flags.HasFlag(PendingIntentFlags.CancelCurrent)) { all.Remove(same); same = null; }
-                if (flags.HasFlag(PendingIntentFlags.NoCreate)) return same;
                 if (same != null)
                 {
                     if (flags.HasFlag(PendingIntentFlags.UpdateCurrent)) same.intent.ReplaceExtras(intent.Extras);
                     return same;
                 }
-                var p = new PendingIntent(kind, requestCode, intent, flags);
+                var p = new PendingIntent(kind, requestCode, intent);
                 all.Add(p);
                 return p;
             }
@@ -536,24 +416,16 @@ namespace Android.App
         public void Send()
         {
             var device = Device.Current;
-            var app = device.Application;
             var i = new Intent(intent);
-            switch (kind)
-            {
-                case Kind.Activity: device.StartActivity(app, i, -1); break;
-                case Kind.Broadcast: device.SendBroadcast(app, i); break;
-                case Kind.Service: device.StartService(app, i); break;
-            }
-            if (flags.HasFlag(PendingIntentFlags.OneShot)) Cancel();
+            if (kind == Kind.Activity) device.StartActivity(device.Application, i, -1);
+            else device.SendBroadcast(i);
         }
-        public void Cancel() { var all = Device.Current.PendingIntents; lock (all) all.Remove(this); }
-        public override string ToString() => "PendingIntent{" + kind + " " + requestCode + " " + intent + "}";
     }
 
-    public enum NotificationImportance { Unspecified = -1000, None = 0, Min = 1, Low = 2, Default = 3, High = 4, Max = 5 }
-    public enum NotificationPriority { Min = -2, Low = -1, Default = 0, High = 1, Max = 2 }
-    [Flags] public enum NotificationDefaults { All = -1, Sound = 1, Vibrate = 2, Lights = 4 }
-    [Flags] public enum NotificationFlags { ShowLights = 1, OngoingEvent = 2, Insistent = 4, OnlyAlertOnce = 8, AutoCancel = 16, NoClear = 32, ForegroundService = 64, HighPriority = 128 }
+    public enum NotificationImportance { High = 4 }
+    public enum NotificationPriority { Max = 2 }
+    [Flags] public enum NotificationDefaults { Sound = 1, Vibrate = 2, Lights = 4 }
+    [Flags] public enum NotificationFlags { AutoCancel = 16 }
 
     public class Notification : Java.Lang.Object
     {
@@ -562,22 +434,14 @@ namespace Android.App
 
         public Bundle Extras { get; set; } = new Bundle();
         public PendingIntent ContentIntent { get; set; }
-        public PendingIntent DeleteIntent { get; set; }
         public NotificationFlags Flags { get; set; }
-        public NotificationDefaults Defaults { get; set; }
-        public int Icon { get; set; }
-        public Android.Graphics.Bitmap LargeIcon { get; set; }
-        public int Priority { get; set; }
-        public string ChannelId { get; set; }
-        public long When { get; set; } = DateTimeOffset.Now.ToUnixTimeMilliseconds();
         public Action[] Actions { get; set; }
         internal string Title => Extras.GetString(ExtraTitle);
         internal string Text => Extras.GetString(ExtraText);
 
         public class Action : Java.Lang.Object
         {
-            public Action(int icon, string title, PendingIntent intent) { Icon = icon; Title = title; ActionIntent = intent; }
-            public int Icon { get; }
+            public Action(int icon, string title, PendingIntent intent) { Title = title; ActionIntent = intent; }
             public string Title { get; }
             public PendingIntent ActionIntent { get; }
         }
@@ -587,52 +451,34 @@ namespace Android.App
             readonly Notification n = new Notification();
             readonly List<Action> actions = new List<Action>();
             public Builder(Context context) { }
-            public Builder(Context context, string channelId) { n.ChannelId = channelId; }
+            public Builder(Context context, string channelId) { }
             public Builder SetContentTitle(string title) { n.Extras.PutString(ExtraTitle, title); return this; }
             public Builder SetContentText(string text) { n.Extras.PutString(ExtraText, text); return this; }
-            public Builder SetSmallIcon(int icon) { n.Icon = icon; return this; }
-            public Builder SetLargeIcon(Android.Graphics.Bitmap icon) { n.LargeIcon = icon; return this; }
+            public Builder SetSmallIcon(int icon) => this;
+            public Builder SetLargeIcon(Android.Graphics.Bitmap icon) => this;
             public Builder SetContentIntent(PendingIntent intent) { n.ContentIntent = intent; return this; }
-            public Builder SetDeleteIntent(PendingIntent intent) { n.DeleteIntent = intent; return this; }
             public Builder SetAutoCancel(bool autoCancel)
             { n.Flags = autoCancel ? n.Flags | NotificationFlags.AutoCancel : n.Flags & ~NotificationFlags.AutoCancel; return this; }
-            public Builder SetPriority(int priority) { n.Priority = priority; return this; }
-            public Builder SetDefaults(int defaults) { n.Defaults = (NotificationDefaults)defaults; return this; }
-            public Builder SetChannelId(string channelId) { n.ChannelId = channelId; return this; }
-            public Builder SetWhen(long when) { n.When = when; return this; }
+            public Builder SetPriority(int priority) => this;
+            public Builder SetDefaults(int defaults) => this;
             public Builder AddAction(int icon, string title, PendingIntent intent) { actions.Add(new Action(icon, title, intent)); return this; }
             public Notification Build()
-            {
-                var built = new Notification
-                {
-                    Extras = new Bundle(n.Extras), ContentIntent = n.ContentIntent, DeleteIntent = n.DeleteIntent, Flags = n.Flags,
-                    Defaults = n.Defaults, Icon = n.Icon, LargeIcon = n.LargeIcon, Priority = n.Priority, ChannelId = n.ChannelId,
-                    When = n.When, Actions = actions.ToArray()
-                };
-                return built;
-            }
+                => new Notification { Extras = new Bundle(n.Extras), ContentIntent = n.ContentIntent, Flags = n.Flags, Actions = actions.ToArray() };
         }
     }
 
     public class NotificationChannel : Java.Lang.Object
     {
-        public NotificationChannel(string id, string name, [GeneratedEnum] NotificationImportance importance) { Id = id; Name = name; Importance = importance; }
-        public string Id { get; }
-        public string Name { get; }
-        public NotificationImportance Importance { get; }
-        public string Description { get; set; }
+        public NotificationChannel(string id, string name, [GeneratedEnum] NotificationImportance importance) { }
     }
 
     /// <summary>Keeps the posted notifications on the device (the screen print lists them).</summary>
     public class NotificationManager : Java.Lang.Object
     {
-        readonly Dictionary<string, NotificationChannel> channels = new Dictionary<string, NotificationChannel>();
         internal NotificationManager() { }
-        public static NotificationManager FromContext(Context context) => (NotificationManager)context.GetSystemService(Context.NotificationService);
         public void Notify(int id, Notification notification) => Device.Current.Notify(id, notification);
         public void Cancel(int id) => Device.Current.CancelNotification(id);
         public void CancelAll() => Device.Current.CancelAllNotifications();
-        public void CreateNotificationChannel(NotificationChannel channel) { lock (channels) channels[channel.Id] = channel; }
-        public NotificationChannel GetNotificationChannel(string id) { lock (channels) return channels.TryGetValue(id, out var c) ? c : null; }
+        public void CreateNotificationChannel(NotificationChannel channel) { }
     }
 }

@@ -12,7 +12,6 @@ using Android.Content.PM;
 using Android.Content.Res;
 using Android.OS;
 using Android.Runtime;
-using Android.Views;
 using StandIn;
 
 namespace Android.Content
@@ -20,13 +19,10 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        ClearTask = 0x8000, NoAnimation = 0x10000, ReorderToFront = 0x20000, ExcludeFromRecents = 0x800000,
-        ClearTop = 0x4000000, MultipleTask = 0x8000000, NewTask = 0x10000000, SingleTop = 0x20000000, NoHistory = 0x40000000,
+        ClearTask = 0x8000, ClearTop = 0x4000000, NewTask = 0x10000000, SingleTop = 0x20000000, NoHistory = 0x40000000,
     }
-    [Flags] public enum FileCreationMode { Private = 0, WorldReadable = 1, WorldWriteable = 2, MultiProcess = 4, Append = 0x8000 }
+    public enum FileCreationMode { Private = 0 }
     public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
-
-    public interface IDialogInterface { void Cancel(); void Dismiss(); }
 
     public class DialogClickEventArgs : EventArgs
     {
@@ -42,18 +38,12 @@ namespace Android.Content
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BroadcastReceiverAttribute : Attribute
     {
-        public string Name { get; set; }
-        public string Label { get; set; }
         public string Permission { get; set; }
-        public bool Enabled { get; set; }
-        public bool Exported { get; set; }
     }
 
     public sealed class ComponentName : Java.Lang.Object
     {
-        public ComponentName(string pkg, string cls) { PackageName = pkg; ClassName = cls; }
-        public string PackageName { get; }
-        public string ClassName { get; }
+        public ComponentName(string pkg, string cls) { }
     }
 
     public abstract class Context : Java.Lang.Object
@@ -62,10 +52,6 @@ namespace Android.Content
         public const string TelephonyService = "phone";
         public const string ConnectivityService = "connectivity";
         public const string LocationService = "location";
-        public const string LayoutInflaterService = "layout_inflater";
-
-        protected Context() { }
-        protected Context(IntPtr javaReference, JniHandleOwnership transfer) { }
 
         internal StandIn.Device Device => StandIn.Device.Current;
 
@@ -74,21 +60,7 @@ namespace Android.Content
         public virtual PackageManager PackageManager => new PackageManager(Device);
         public virtual Resources Resources => Device.Resources;
         public virtual ContentResolver ContentResolver => Device.ContentResolver;
-        public virtual Java.IO.File FilesDir => Dir("files");
-        public virtual Java.IO.File CacheDir => Dir("cache");
-        public virtual Java.IO.File GetDatabasePath(string name) => new Java.IO.File(Dir("databases"), name);
-        public virtual Java.IO.File GetExternalFilesDir(string type)
-        {
-            var d = new Java.IO.File(Path.Combine(Device.DataDir, "sdcard", "Android", "data", PackageName, "files", type ?? ""));
-            d.Mkdirs();
-            return d;
-        }
-        Java.IO.File Dir(string name)
-        {
-            var d = new Java.IO.File(Path.Combine(Device.DataDir, name));
-            d.Mkdirs();
-            return d;
-        }
+        public virtual Java.IO.File FilesDir => new Java.IO.File(Path.Combine(Device.DataDir, "files"));
 
         public virtual ISharedPreferences GetSharedPreferences(string name, [GeneratedEnum] FileCreationMode mode) => Device.Prefs(name);
 
@@ -100,54 +72,39 @@ namespace Android.Content
                 case ConnectivityService: return Device.SystemService(name, () => new Android.Net.ConnectivityManager());
                 case TelephonyService: return Device.SystemService(name, () => new Android.Telephony.TelephonyManager());
                 case LocationService: return Device.SystemService(name, () => new Android.Locations.LocationManager());
-                case LayoutInflaterService: return new LayoutInflater(this);
                 default: return null;
             }
         }
 
         public string GetString(int resId) => Resources.GetString(resId);
         public Android.Graphics.Color GetColor(int id) => Resources.GetColor(id);
-        public Android.Graphics.Drawables.Drawable GetDrawable(int id) => Resources.GetDrawable(id);
 
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
         public virtual void StartActivity(Intent intent) => Device.StartActivity(this, intent, -1);
-        public virtual void SendBroadcast(Intent intent) => Device.SendBroadcast(this, intent);
-        public virtual ComponentName StartService(Intent intent) => Device.StartService(this, intent);
+        public virtual void SendBroadcast(Intent intent) => Device.SendBroadcast(intent);
+        public virtual ComponentName StartService(Intent intent) => Device.StartService(intent);
         public virtual Permission CheckSelfPermission(string permission) => Device.Permissions.Check(permission);
     }
 
-    public class ContextWrapper : Context
-    {
-        public ContextWrapper() { }
-        public ContextWrapper(Context @base) { }
-        public ContextWrapper(IntPtr javaReference, JniHandleOwnership transfer) { }
-    }
+    public class ContextWrapper : Context { }
 
     public abstract class BroadcastReceiver : Java.Lang.Object
     {
-        protected BroadcastReceiver() { }
-        protected BroadcastReceiver(IntPtr javaReference, JniHandleOwnership transfer) { }
         public abstract void OnReceive(Context context, Intent intent);
-        public int ResultCode { get; set; }
-        public void SetResult([GeneratedEnum] Result code, string data, Bundle extras) => ResultCode = (int)code;
+        public void SetResult([GeneratedEnum] Result code, string data, Bundle extras) { }
     }
 
     public class Intent : Java.Lang.Object
     {
         public const string ActionMain = "android.intent.action.MAIN";
-        public const string ActionView = "android.intent.action.VIEW";
 
         Bundle extras;
-        readonly List<string> categories = new List<string>();
 
-        public Intent() { }
         public Intent(string action) { Action = action; }
-        public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
         public Intent(Context packageContext, Type type) { ComponentType = type; }
         public Intent(Intent o)
         {
             Action = o.Action; Data = o.Data; Flags = o.Flags; ComponentType = o.ComponentType;
-            categories.AddRange(o.categories);
             if (o.extras != null) extras = new Bundle(o.extras);
         }
 
@@ -156,41 +113,23 @@ namespace Android.Content
         public string Action { get; private set; }
         public Android.Net.Uri Data { get; private set; }
         public ActivityFlags Flags { get; private set; }
-        public ICollection<string> Categories => categories.Count == 0 ? null : categories;
-        public ComponentName Component => ComponentType == null ? null : new ComponentName(StandIn.Device.Current?.PackageName, ComponentType.FullName);
         public Bundle Extras => extras == null ? null : new Bundle(extras);
 
-        public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent AddCategory(string category) { categories.Add(category); return this; }
         public Intent SetClass(Context packageContext, Type type) { ComponentType = type; return this; }
 
         Bundle E => extras ??= new Bundle();
         public Intent PutExtra(string name, string value) { E.PutString(name, value); return this; }
-        public Intent PutExtra(string name, int value) { E.PutInt(name, value); return this; }
-        public Intent PutExtra(string name, long value) { E.PutLong(name, value); return this; }
-        public Intent PutExtra(string name, bool value) { E.PutBoolean(name, value); return this; }
-        public Intent PutExtra(string name, double value) { E.Put(name, value); return this; }
-        public Intent PutExtra(string name, byte[] value) { E.PutByteArray(name, value); return this; }
-        public Intent PutExtra(string name, string[] value) { E.Put(name, value); return this; }
-        public Intent PutExtra(string name, IParcelable value) { E.PutParcelable(name, value); return this; }
-        public Intent PutExtra(string name, Bundle value) { E.Put(name, value); return this; }
-        public Intent PutExtras(Bundle bundle) { E.PutAll(bundle); return this; }
         public Intent ReplaceExtras(Bundle bundle) { extras = bundle == null ? null : new Bundle(bundle); return this; }
 
-        public bool HasExtra(string name) => extras?.ContainsKey(name) == true;
         public string GetStringExtra(string name) => extras?.GetString(name);
-        public int GetIntExtra(string name, int defaultValue) => extras == null ? defaultValue : extras.GetInt(name, defaultValue);
-        public long GetLongExtra(string name, long defaultValue) => extras == null ? defaultValue : extras.GetLong(name, defaultValue);
-        public bool GetBooleanExtra(string name, bool defaultValue) => extras == null ? defaultValue : extras.GetBoolean(name, defaultValue);
-        public byte[] GetByteArrayExtra(string name) => extras?.GetByteArray(name);
         public IParcelable GetParcelableExtra(string name) => extras?.GetParcelable(name);
 
-        /// <summary>Same action, data, class and categories (extras are not compared), as Android matches intents.</summary>
+        /// <summary>Same action, data and class (extras are not compared), as Android matches intents.</summary>
         public bool FilterEquals(Intent other) => other != null && other.Action == Action && Equals(other.Data?.ToString(), Data?.ToString())
-            && other.ComponentType == ComponentType && other.categories.SequenceEqual(categories);
+            && other.ComponentType == ComponentType;
 
         public override string ToString() => "Intent { " + (Action != null ? "act=" + Action + " " : "") + (Data != null ? "dat=" + Data + " " : "")
             + (Flags != 0 ? "flg=" + Flags + " " : "") + (ComponentType != null ? "cmp=" + ComponentType.Name + " " : "") + "}";
@@ -198,12 +137,8 @@ namespace Android.Content
 
     public interface ISharedPreferences
     {
-        IDictionary<string, object> All { get; }
-        bool Contains(string key);
         bool GetBoolean(string key, bool defValue);
-        float GetFloat(string key, float defValue);
         int GetInt(string key, int defValue);
-        long GetLong(string key, long defValue);
         string GetString(string key, string defValue);
         ISharedPreferencesEditor Edit();
     }
@@ -211,25 +146,14 @@ namespace Android.Content
     public interface ISharedPreferencesEditor
     {
         ISharedPreferencesEditor PutBoolean(string key, bool value);
-        ISharedPreferencesEditor PutFloat(string key, float value);
         ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutLong(string key, long value);
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor Remove(string key);
         ISharedPreferencesEditor Clear();
         bool Commit();
-        void Apply();
     }
 
-    public class ContentValues : Java.Lang.Object
-    {
-        internal readonly Dictionary<string, object> Values = new Dictionary<string, object>();
-        public void Put(string key, string value) => Values[key] = value;
-        public void Put(string key, int value) => Values[key] = value;
-        public void Put(string key, long value) => Values[key] = value;
-        public void Put(string key, bool value) => Values[key] = value;
-        public int Size() => Values.Count;
-    }
+    public class ContentValues : Java.Lang.Object { }
 
     /// <summary>Content providers: inserting into a collection gives the new row's URI.</summary>
     public class ContentResolver : Java.Lang.Object
@@ -246,29 +170,14 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
-    public enum ScreenOrientation
-    {
-        Unspecified = -1, Landscape = 0, Portrait = 1, User = 2, Behind = 3, Sensor = 4, Nosensor = 5,
-        SensorLandscape = 6, SensorPortrait = 7, ReverseLandscape = 8, ReversePortrait = 9, FullSensor = 10, Locked = 14,
-    }
-    [Flags]
-    public enum ConfigChanges
-    {
-        Mcc = 1, Mnc = 2, Locale = 4, Touchscreen = 8, Keyboard = 16, KeyboardHidden = 32, Navigation = 64,
-        Orientation = 128, ScreenLayout = 256, UiMode = 512, ScreenSize = 1024, SmallestScreenSize = 2048, FontScale = 0x40000000,
-    }
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
+    public enum ScreenOrientation { Portrait = 1 }
+    [Flags] public enum ConfigChanges { Orientation = 128, ScreenSize = 1024 }
     public enum Permission { Granted = 0, Denied = -1 }
-    public enum Protection { Normal = 0, Dangerous = 1, Signature = 2, SignatureOrSystem = 3 }
-    [Flags] public enum PackageInfoFlags { Activities = 1, Receivers = 2, Services = 4, Permissions = 4096, MetaData = 128 }
+    [Flags] public enum PackageInfoFlags { }
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string PackageName { get; internal set; }
         public string VersionName { get; internal set; }
-        public int VersionCode { get; internal set; }
-        public long LongVersionCode => VersionCode;
-        public string[] RequestedPermissions { get; internal set; }
     }
 
     /// <summary>Knows the one installed package: the app, from its AndroidManifest.xml.</summary>
@@ -281,9 +190,8 @@ namespace Android.Content.PM
         {
             var res = device.Res;
             if (packageName != res.PackageName) throw new NameNotFoundException(packageName);
-            return new PackageInfo { PackageName = res.PackageName, VersionName = res.VersionName, VersionCode = res.VersionCode, RequestedPermissions = res.Permissions.ToArray() };
+            return new PackageInfo { VersionName = res.VersionName };
         }
-        public Permission CheckPermission(string permName, string pkgName) => device.Permissions.Check(permName);
 
         public class NameNotFoundException : Java.Lang.Exception
         {
@@ -294,13 +202,11 @@ namespace Android.Content.PM
 
 namespace Android.Content.Res
 {
-    public enum Orientation { Undefined = 0, Portrait = 1, Landscape = 2, Square = 3 }
+    public enum Orientation { Portrait = 1, Landscape = 2 }
 
     public class Configuration : Java.Lang.Object
     {
         public Orientation Orientation { get; set; } = Orientation.Portrait;
-        public int ScreenWidthDp { get; set; } = 360;
-        public int ScreenHeightDp { get; set; } = 640;
     }
 
     /// <summary>The app's resources: strings and colours from Resources/values, drawables from Resources/drawable|mipmap.</summary>
@@ -316,8 +222,6 @@ namespace Android.Content.Res
         public Android.Graphics.Color GetColor(int id) => device.Res.Color(id) ?? throw new NotFoundException("Color resource ID #0x" + id.ToString("x"));
         public Android.Graphics.Drawables.Drawable GetDrawable(int id)
             => new Android.Graphics.Drawables.Drawable(id, device.Res.Name("Drawable", id) ?? device.Res.Name("Mipmap", id) ?? throw new NotFoundException("Drawable resource ID #0x" + id.ToString("x")));
-        public int GetIdentifier(string name, string defType, string defPackage)
-            => device.Res.Lookup(char.ToUpperInvariant(defType[0]) + defType.Substring(1), name) ?? 0;
 
         public class NotFoundException : Java.Lang.RuntimeException
         {
@@ -347,8 +251,6 @@ namespace StandIn
                     "string" => e.Value,
                     "boolean" => bool.Parse(v),
                     "int" => int.Parse(v),
-                    "long" => long.Parse(v),
-                    "float" => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture),
                     _ => null,
                 };
                 if (key != null && value != null) values[key] = value;
@@ -356,12 +258,8 @@ namespace StandIn
         }
 
         T Get<T>(string key, T def) { lock (values) return values.TryGetValue(key, out var v) ? (T)v : def; }
-        public IDictionary<string, object> All { get { lock (values) return new Dictionary<string, object>(values); } }
-        public bool Contains(string key) { lock (values) return values.ContainsKey(key); }
         public bool GetBoolean(string key, bool defValue) => Get(key, defValue);
-        public float GetFloat(string key, float defValue) => Get(key, defValue);
         public int GetInt(string key, int defValue) => Get(key, defValue);
-        public long GetLong(string key, long defValue) => Get(key, defValue);
         public string GetString(string key, string defValue) => Get(key, defValue);
         public Android.Content.ISharedPreferencesEditor Edit() => new Editor(this);
 
@@ -376,8 +274,6 @@ namespace StandIn
                     string s => new XElement("string", new XAttribute("name", kv.Key), s),
                     bool b => new XElement("boolean", new XAttribute("name", kv.Key), new XAttribute("value", b ? "true" : "false")),
                     int i => new XElement("int", new XAttribute("name", kv.Key), new XAttribute("value", i)),
-                    long l => new XElement("long", new XAttribute("name", kv.Key), new XAttribute("value", l)),
-                    float f => new XElement("float", new XAttribute("name", kv.Key), new XAttribute("value", f.ToString(System.Globalization.CultureInfo.InvariantCulture))),
                     _ => null,
                 })));
                 var tmp = path + ".tmp";
@@ -395,9 +291,7 @@ namespace StandIn
             public Editor(SharedPreferencesFile prefs) { this.prefs = prefs; }
             Android.Content.ISharedPreferencesEditor Put(string key, object value) { lock (changes) changes[key] = value; return this; }
             public Android.Content.ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
-            public Android.Content.ISharedPreferencesEditor PutFloat(string key, float value) => Put(key, value);
             public Android.Content.ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
-            public Android.Content.ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
             public Android.Content.ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
             public Android.Content.ISharedPreferencesEditor Remove(string key) => Put(key, null);
             public Android.Content.ISharedPreferencesEditor Clear() { clear = true; return this; }
@@ -406,7 +300,6 @@ namespace StandIn
                 lock (changes) { prefs.Apply(clear, changes); changes.Clear(); clear = false; }
                 return true;
             }
-            public void Apply() => Commit();
         }
     }
 }

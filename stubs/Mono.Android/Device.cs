@@ -14,18 +14,15 @@
 //   permissions: Context.CheckSelfPermission, Activity.RequestPermissions,
 //         Activity.ShouldShowRequestPermissionRationale (the real API 23 members)
 //   Post(action) / IsUiThread           the UI thread
-// The data folder: files/, databases/, cache/, shared_prefs/NAME.xml (Android's format), sdcard/
-// (external storage), system/permissions.txt (the runtime grants), system/cacerts/ (certificates the
-// "user installed": TLS servers they sign are trusted, e.g. the SolleTec server stand-in's).
+// The data folder: files/, shared_prefs/NAME.xml (Android's format), sdcard/
+// (external storage), system/permissions.txt (the runtime grants).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics.Tracing;
 using System.IO;
 using System.Linq;
-using System.Net.Security;
 using System.Reflection;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -50,7 +47,7 @@ namespace StandIn
         public static Device Current { get; private set; }
 
         public string DataDir { get; }
-        public int Cameras { get; set; }
+        public int Cameras { get; }
         public Assembly AppAssembly { get; }
         public bool NetworkOn { get; set; } = true;
         public double? Latitude { get; set; }
@@ -58,14 +55,13 @@ namespace StandIn
         /// <summary>The picture the camera takes next (bytes of an image file).</summary>
         public byte[] NextPicture { get; set; }
         /// <summary>How long the UI thread must stay quiet before a command's effects count as settled.</summary>
-        public int QuietMs { get; set; } = 400;
+        const int QuietMs = 400;
 
         public Application Application { get; private set; }
         public Activity Top { get { lock (stack) return stack.LastOrDefault(); } }
         public IReadOnlyList<Activity> Stack { get { lock (stack) return stack.ToList(); } }
         public List<string> AllToasts { get; } = new List<string>();
         public string Hud { get; private set; }
-        public List<string> Errors { get; } = new List<string>();
         public IReadOnlyList<Notification> Notifications { get { lock (notes) return notes.Select(n => n.Value).ToList(); } }
 
         internal readonly AppResources Res;
@@ -82,37 +78,19 @@ namespace StandIn
         readonly UiLoop loop;
         int background;
 
-        public Device(string dataDir, int cameras = 2, Assembly appAssembly = null, string resourcesDir = null)
+        public Device(string dataDir, int cameras, Assembly appAssembly, string resourcesDir = null)
         {
             DataDir = Path.GetFullPath(dataDir);
             Cameras = cameras;
-            AppAssembly = appAssembly ?? Assembly.Load("SolleTec.Droid");
-            foreach (var d in new[] { "files", "databases", "shared_prefs", "cache", "sdcard", "system" })
+            AppAssembly = appAssembly;
+            foreach (var d in new[] { "files", "shared_prefs", "sdcard", "system" })
                 Directory.CreateDirectory(Path.Combine(DataDir, d));
             Res = new AppResources(AppAssembly, resourcesDir);
             Resources = new Resources(this);
             Permissions = new PermissionStore(Path.Combine(DataDir, "system", "permissions.txt"), Res);
             HttpWatch.Ensure();
-#pragma warning disable SYSLIB0014 // HttpWebRequest (RestSharp, WebClient) still asks ServicePointManager
-            System.Net.ServicePointManager.ServerCertificateValidationCallback = TrustUserCertificates;
-#pragma warning restore SYSLIB0014
             Current = this;
             loop = new UiLoop(this);
-        }
-
-        /// <summary>TLS: besides the system's roots, the certificate authorities the user installed on the
-        /// phone count: the certificate files (PEM or DER) in DATA/system/cacerts.</summary>
-        static bool TrustUserCertificates(object sender, X509Certificate cert, X509Chain chain, SslPolicyErrors errors)
-        {
-            if (errors == SslPolicyErrors.None) return true;
-            var dir = Current == null ? null : Path.Combine(Current.DataDir, "system", "cacerts");
-            if (errors != SslPolicyErrors.RemoteCertificateChainErrors || cert == null || !Directory.Exists(dir)) return false;
-            using var own = new X509Chain();
-            own.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
-            own.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-            foreach (var f in Directory.GetFiles(dir)) own.ChainPolicy.CustomTrustStore.Add(X509CertificateLoader.LoadCertificateFromFile(f));
-            if (chain != null) foreach (var e in chain.ChainElements) own.ChainPolicy.ExtraStore.Add(e.Certificate);
-            return own.Build(cert as X509Certificate2 ?? X509CertificateLoader.LoadCertificate(cert.GetRawCertData()));
         }
 
         public string PackageName => Res.PackageName;
@@ -126,7 +104,7 @@ namespace StandIn
         public void Post(System.Action action) => loop.Post(action);
 
         /// <summary>Runs the function on the UI thread and waits for it. What the app throws there is recorded
-        /// as an app error (Errors, and "!! app error" on the screen), as a crash would be on a phone.</summary>
+        /// as an app error ("!! app error" on the screen), as a crash would be on a phone.</summary>
         public T OnUi<T>(Func<T> f)
         {
             if (IsUiThread) return f();
@@ -168,7 +146,7 @@ namespace StandIn
         {
             var text = e.GetType().FullName + ": " + e.Message;
             Console.Error.WriteLine("[device] uncaught on the UI thread: " + e);
-            lock (newErrors) { Errors.Add(text); newErrors.Add(text); }
+            lock (newErrors) newErrors.Add(text);
         }
 
         // ---------------- start ----------------
@@ -215,9 +193,8 @@ namespace StandIn
                 if (intent.Action == Android.Provider.Settings.ActionApplicationDetailsSettings) type = typeof(AppInfoActivity);
                 else throw new ActivityNotFoundException("No Activity found to handle " + intent);
             }
-            var attr = type.GetCustomAttribute<ActivityAttribute>();
             var flags = intent.Flags;
-            bool singleTop = flags.HasFlag(ActivityFlags.SingleTop) || attr?.LaunchMode == LaunchMode.SingleTop;
+            bool singleTop = flags.HasFlag(ActivityFlags.SingleTop);
             if (flags.HasFlag(ActivityFlags.ClearTask) && flags.HasFlag(ActivityFlags.NewTask))
             {
                 foreach (var a in Stack.AsEnumerable().Reverse()) Remove(a, false);
@@ -237,8 +214,7 @@ namespace StandIn
             if (singleTop && top != null && top.GetType() == type && !top.IsFinishing) { NewIntent(top, intent); return; }
 
             var act = (Activity)Create(type);
-            act.Attach(intent, requestCode >= 0 ? caller : null, requestCode,
-                flags.HasFlag(ActivityFlags.NoHistory) || attr?.NoHistory == true);
+            act.Attach(intent, requestCode >= 0 ? caller : null, requestCode, flags.HasFlag(ActivityFlags.NoHistory));
             if (top != null && top.State == Activity.Life.Resumed) top.PerformPause();
             lock (stack) stack.Add(act);
             act.PerformCreate();
@@ -267,7 +243,7 @@ namespace StandIn
             if (act.State != Activity.Life.Stopped && act.State != Activity.Life.Created) act.PerformStop();
             act.PerformDestroy();
             if (act.ResultTo != null && Stack.Contains(act.ResultTo))
-                act.ResultTo.PerformActivityResult(act.RequestCode, act.ResultCode, act.ResultData);
+                act.ResultTo.PerformActivityResult(act.RequestCode, Result.Canceled, null);
             if (wasTop && resumeNext) ResumeTop();
         }
 
@@ -282,7 +258,7 @@ namespace StandIn
 
         // ---------------- services and broadcasts ----------------
 
-        internal void SendBroadcast(Context from, Intent intent) => Post(() =>
+        internal void SendBroadcast(Intent intent) => Post(() =>
         {
             var receivers = intent.ComponentType != null ? new[] { intent.ComponentType } : Receivers(intent.Action);
             foreach (var t in receivers)
@@ -297,7 +273,7 @@ namespace StandIn
             .Where(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(action)))
             .ToArray();
 
-        internal ComponentName StartService(Context from, Intent intent)
+        internal ComponentName StartService(Intent intent)
         {
             var type = intent.ComponentType ?? throw new Java.Lang.IllegalStateException("Service Intent must be explicit: " + intent);
             Post(() =>
@@ -385,7 +361,6 @@ namespace StandIn
 
         string Execute(string line)
         {
-            if (line.Length == 0) return null;
             var parts = line.Split(' ', 2);
             string verb = parts[0], rest = parts.Length > 1 ? parts[1].Trim() : "";
             string[] args = rest.Length == 0 ? new string[0] : rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -442,7 +417,6 @@ namespace StandIn
                         Latitude = lat; Longitude = lon; return $"location {lat.ToString(System.Globalization.CultureInfo.InvariantCulture)} {lon.ToString(System.Globalization.CultureInfo.InvariantCulture)}";
                     }
                 case "wait": Thread.Sleep(Number(args, 0, "wait MS")); return null;
-                case "quit": return "bye";
                 default: throw new CommandException("unknown command: " + verb);
             }
         }
@@ -474,13 +448,6 @@ namespace StandIn
             if (!view.IsShown) throw new CommandException(id + " is not shown");
             return view;
         }
-
-        /// <summary>The shown view with that id (android:id="@+id/ID") on the screen, the open dialog's first; null when there is none.</summary>
-        public View FindView(string id) => OnUi(() =>
-        {
-            if (Top == null || !Res.Ids.TryGetValue(id, out var value)) return null;
-            return Reachable().FirstOrDefault(v => v.Id == value && v.IsShown);
-        });
 
         /// <summary>The app's shared preferences of that name (the default ones when null).</summary>
         public ISharedPreferences Preferences(string name = null) => Prefs(name ?? PackageName + "_preferences");
@@ -606,7 +573,7 @@ namespace StandIn
             intent.PutExtra("type", type);
             intent.PutExtra("payload", Convert.ToBase64String(Encoding.UTF8.GetBytes(json)));
             intent.PutExtra("from", "gcm");
-            SendBroadcast(Application, intent);
+            SendBroadcast(intent);
             return null;
         }
 
@@ -676,7 +643,7 @@ namespace StandIn
     /// <summary>A command the device cannot carry out (bad syntax, no such view, ...).</summary>
     public sealed class CommandException : System.Exception
     {
-        public CommandException(string message, System.Exception inner = null) : base(message, inner) { }
+        public CommandException(string message) : base(message) { }
     }
 
     /// <summary>The UI thread: runs what is posted to it, one at a time, with its SynchronizationContext set.</summary>

@@ -15,14 +15,8 @@ using Android.Widget;
 
 namespace Android.Util
 {
-    /// <summary>The attributes of a view's XML element (android: prefix left off).</summary>
-    public interface IAttributeSet
-    {
-        int AttributeCount { get; }
-        string GetAttributeName(int index);
-        string GetAttributeValue(int index);
-        string GetAttributeValue(string namespaceUri, string name);
-    }
+    /// <summary>The attributes of a view's XML element.</summary>
+    public interface IAttributeSet { }
 }
 
 namespace StandIn
@@ -33,7 +27,6 @@ namespace StandIn
         public readonly string ResDir;
         public string PackageName = "com.app";
         public string VersionName = "1.0";
-        public int VersionCode = 1;
         public readonly HashSet<string> Permissions = new HashSet<string>();
         readonly Dictionary<string, Dictionary<string, int>> byName = new Dictionary<string, Dictionary<string, int>>();
         readonly Dictionary<string, Dictionary<int, string>> byId = new Dictionary<string, Dictionary<int, string>>();
@@ -43,8 +36,7 @@ namespace StandIn
 
         public AppResources(Assembly app, string resDir)
         {
-            ResDir = resDir ?? FindResources(app.GetName().Name)
-                ?? throw new DirectoryNotFoundException("no Resources folder found for " + app.GetName().Name + " (pass resourcesDir)");
+            ResDir = resDir ?? Path.Combine(AppContext.BaseDirectory, "Resources");
             var resource = app.GetTypes().FirstOrDefault(t => t.Name == "Resource" && t.GetNestedType("Layout") != null);
             if (resource != null)
                 foreach (var kind in resource.GetNestedTypes())
@@ -68,29 +60,15 @@ namespace StandIn
                         if (e.Name.LocalName == "string") strings[name] = e.Value.Replace("\\'", "'").Replace("\\n", "\n");
                         else if (e.Name.LocalName == "color") colors[name] = e.Value.Trim();
                     }
-            var manifest = new[] { Path.Combine(ResDir, "..", "Properties", "AndroidManifest.xml"), Path.Combine(AppContext.BaseDirectory, "Properties", "AndroidManifest.xml") }
-                .FirstOrDefault(File.Exists);
-            if (manifest != null)
+            var manifest = Path.Combine(ResDir, "..", "Properties", "AndroidManifest.xml");
+            if (File.Exists(manifest))
             {
                 var root = XDocument.Load(manifest).Root;
                 XNamespace a = AndroidNs;
                 PackageName = (string)root.Attribute("package") ?? PackageName;
                 VersionName = (string)root.Attribute(a + "versionName") ?? VersionName;
-                VersionCode = int.TryParse((string)root.Attribute(a + "versionCode"), out var vc) ? vc : VersionCode;
                 foreach (var p in root.Elements("uses-permission")) Permissions.Add((string)p.Attribute(a + "name"));
             }
-            foreach (var p in app.GetCustomAttributes<Android.App.UsesPermissionAttribute>()) Permissions.Add(p.Name);
-        }
-
-        static string FindResources(string appName)
-        {
-            var here = Path.Combine(AppContext.BaseDirectory, "Resources");
-            if (Directory.Exists(Path.Combine(here, "layout"))) return here;
-            foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-                for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
-                    foreach (var c in new[] { Path.Combine(d.FullName, "src", appName, "Resources"), Path.Combine(d.FullName, appName, "Resources") })
-                        if (Directory.Exists(Path.Combine(c, "layout"))) return c;
-            return null;
         }
 
         public Dictionary<string, int> Ids => byName.TryGetValue("Id", out var d) ? d : new Dictionary<string, int>();
@@ -113,13 +91,6 @@ namespace StandIn
 
         public string String(int id) => Name("String", id) is string n && strings.TryGetValue(n, out var s) ? s : null;
         public Android.Graphics.Color? Color(int id) => Name("Color", id) is string n && colors.TryGetValue(n, out var c) ? Android.Graphics.Color.ParseColor(c) : (Android.Graphics.Color?)null;
-
-        /// <summary>Resolves @string/x and @color/x references; other text is returned as it is.</summary>
-        public string Text(string value)
-        {
-            if (value != null && value.StartsWith("@string/") && strings.TryGetValue(value.Substring(8), out var s)) return s;
-            return value;
-        }
 
         public XDocument Xml(string folder, string kind, int id)
         {
@@ -145,27 +116,17 @@ namespace StandIn
             return null;
         }
 
-        /// <summary>The id value of @+id/x, @id/x (and @android:id/x, numbered here).</summary>
+        /// <summary>The id value of @+id/x.</summary>
         public int IdOf(string value)
         {
             var name = value.Substring(value.IndexOf('/') + 1);
-            if (value.StartsWith("@android:")) return 0x01020000 + (name.GetHashCode() & 0xffff);
             if (Lookup("Id", name) is int v) return v;
             Console.Error.WriteLine("[device] id " + name + " is not in the Resource class");
             return View.NoId;
         }
     }
 
-    sealed class XmlAttributes : Java.Lang.Object, Android.Util.IAttributeSet
-    {
-        readonly List<XAttribute> attrs;
-        public XmlAttributes(XElement e) { attrs = e.Attributes().Where(a => !a.IsNamespaceDeclaration).ToList(); }
-        public int AttributeCount => attrs.Count;
-        public string GetAttributeName(int index) => attrs[index].Name.LocalName;
-        public string GetAttributeValue(int index) => attrs[index].Value;
-        public string GetAttributeValue(string namespaceUri, string name)
-            => attrs.FirstOrDefault(a => a.Name.LocalName == name && (namespaceUri == null || a.Name.NamespaceName == namespaceUri))?.Value;
-    }
+    sealed class XmlAttributes : Java.Lang.Object, Android.Util.IAttributeSet { }
 
     /// <summary>The framework's layout inflater: XML elements become views, their android: attributes set.</summary>
     static class Inflater
@@ -176,14 +137,7 @@ namespace StandIn
         public static View Inflate(Context context, int layout, ViewGroup root, bool attach)
         {
             var res = Device.Current.Res;
-            var top = res.Xml("layout", "Layout", layout).Root;
-            if (top.Name.LocalName == "merge")
-            {
-                if (root == null || !attach) throw new InflateException("<merge /> can be used only with a valid ViewGroup root and attachToRoot=true");
-                foreach (var c in top.Elements()) Build(context, c, root, res);
-                return root;
-            }
-            var view = Build(context, top, null, res);
+            var view = Build(context, res.Xml("layout", "Layout", layout).Root, null, res);
             if (root != null && attach) { root.AddView(view); return root; }
             return view;
         }
@@ -191,22 +145,10 @@ namespace StandIn
         static View Build(Context context, XElement e, ViewGroup parent, AppResources res)
         {
             var name = e.Name.LocalName;
-            if (name == "requestFocus") return null;
-            View view;
-            if (name == "include")
-            {
-                var layout = (string)e.Attribute("layout");
-                var id = res.Lookup("Layout", layout.Substring(layout.IndexOf('/') + 1)) ?? throw new InflateException("no layout " + layout);
-                view = Inflate(context, id, null, false);
-                Apply(view, e, res);
-                parent?.AddView(view);
-                return view;
-            }
-            if (name == "view") name = (string)e.Attribute("class");
             var type = Resolve(name) ?? throw new InflateException("Binary XML file: Error inflating class " + name);
-            var attrs = new XmlAttributes(e);
+            var attrs = new XmlAttributes();
             var ctor = type.GetConstructor(new[] { typeof(Context), typeof(Android.Util.IAttributeSet) });
-            view = ctor != null ? (View)ctor.Invoke(new object[] { context, attrs })
+            var view = ctor != null ? (View)ctor.Invoke(new object[] { context, attrs })
                 : (View)(type.GetConstructor(new[] { typeof(Context) }) ?? throw new InflateException("no constructor (Context, IAttributeSet) on " + name)).Invoke(new object[] { context });
             Apply(view, e, res);
             parent?.AddView(view);
@@ -227,44 +169,14 @@ namespace StandIn
         {
             string Attr(string n) => (string)e.Attribute(A + n);
             if (Attr("id") is string id) view.Id = res.IdOf(id);
-            switch (Attr("visibility")) { case "gone": view.Visibility = ViewStates.Gone; break; case "invisible": view.Visibility = ViewStates.Invisible; break; case "visible": view.Visibility = ViewStates.Visible; break; }
-            if (Attr("enabled") == "false") view.Enabled = false;
-            if (Attr("contentDescription") is string cd) view.ContentDescription = res.Text(cd);
+            if (Attr("visibility") == "gone") view.Visibility = ViewStates.Gone;
+            if (Attr("contentDescription") is string cd) view.ContentDescription = cd;
             if (view is TextView tv)
             {
-                if (Attr("text") is string text) tv.Text = res.Text(text);
-                if (Attr("hint") is string hint) tv.Hint = res.Text(hint);
-                if (Attr("inputType") is string it) tv.InputType = InputTypeOf(it);
-                if (Attr("password") == "true") tv.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationPassword;
+                if (Attr("text") is string text) tv.Text = text;
+                if (Attr("hint") is string hint) tv.Hint = hint;
+                if (Attr("inputType") == "numberPassword") tv.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberVariationPassword;
             }
-            if (view is CompoundButton cb && Attr("checked") == "true") cb.Checked = true;
-            if (view is ImageView iv && Attr("src") is string src && src.StartsWith("@"))
-            {
-                var kind = src.StartsWith("@mipmap/") ? "Mipmap" : "Drawable";
-                if (res.Lookup(kind, src.Substring(src.IndexOf('/') + 1)) is int img) iv.SetImageResource(img);
-            }
-        }
-
-        static Android.Text.InputTypes InputTypeOf(string value)
-        {
-            Android.Text.InputTypes t = 0;
-            foreach (var part in value.Split('|'))
-                t |= part.Trim() switch
-                {
-                    "text" => Android.Text.InputTypes.ClassText,
-                    "textPassword" => Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationPassword,
-                    "textVisiblePassword" => Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationVisiblePassword,
-                    "textCapSentences" => Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagCapSentences,
-                    "textEmailAddress" => Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationEmailAddress,
-                    "textUri" => Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextVariationUri,
-                    "textMultiLine" => Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagMultiLine,
-                    "number" => Android.Text.InputTypes.ClassNumber,
-                    "numberPassword" => Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberVariationPassword,
-                    "numberDecimal" => Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagDecimal,
-                    "phone" => Android.Text.InputTypes.ClassPhone,
-                    _ => 0,
-                };
-            return t;
         }
 
         public static void InflateMenu(Context context, int menuRes, IMenu menu)
@@ -273,7 +185,7 @@ namespace StandIn
             foreach (var item in res.Xml("menu", "Menu", menuRes).Root.Descendants("item"))
             {
                 var id = (string)item.Attribute(A + "id");
-                menu.Add(0, id == null ? View.NoId : res.IdOf(id), 0, res.Text((string)item.Attribute(A + "title")));
+                menu.Add(0, id == null ? View.NoId : res.IdOf(id), 0, (string)item.Attribute(A + "title"));
             }
         }
     }
