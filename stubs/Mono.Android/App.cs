@@ -118,7 +118,6 @@ namespace Android.App
             IsFinishing = true;
             foreach (var d in Dialogs.ToList()) d.Dismiss();
             CurrentActionMode?.Finish();
-            if (ContentRoot != null) foreach (var s in View.Walk(ContentRoot).OfType<SurfaceView>()) s.Hide();
             OnDestroy();
             State = Life.Destroyed;
         }

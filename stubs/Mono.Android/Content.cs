@@ -186,17 +186,7 @@ namespace Android.Content.PM
         readonly Device device;
         internal PackageManager(Device device) { this.device = device; }
 
-        public PackageInfo GetPackageInfo(string packageName, [GeneratedEnum] PackageInfoFlags flags)
-        {
-            var res = device.Res;
-            if (packageName != res.PackageName) throw new NameNotFoundException(packageName);
-            return new PackageInfo { VersionName = res.VersionName };
-        }
-
-        public class NameNotFoundException : Java.Lang.Exception
-        {
-            public NameNotFoundException(string name) : base(name) { }
-        }
+        public PackageInfo GetPackageInfo(string packageName, [GeneratedEnum] PackageInfoFlags flags) => new PackageInfo { VersionName = device.Res.VersionName };
     }
 }
 
