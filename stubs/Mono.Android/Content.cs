@@ -91,7 +91,6 @@ namespace Android.Content
     public abstract class BroadcastReceiver : Java.Lang.Object
     {
         public abstract void OnReceive(Context context, Intent intent);
-        public void SetResult([GeneratedEnum] Result code, string data, Bundle extras) { }
     }
 
     public class Intent : Java.Lang.Object

@@ -31,7 +31,6 @@ namespace Android.App
 namespace Android.OS
 {
     public interface IParcelable { }
-    public interface IBinder { }
 
     public enum BuildVersionCodes { O = 26 }
 
@@ -58,7 +57,6 @@ namespace Android.OS
 
         public void PutString(string key, string value) => map[key] = value;
         public void PutInt(string key, int value) => map[key] = value;
-        public void PutLong(string key, long value) => map[key] = value;
         public void PutBoolean(string key, bool value) => map[key] = value;
         public void PutByteArray(string key, byte[] value) => map[key] = value;
         public void PutParcelable(string key, IParcelable value) => map[key] = value;
@@ -66,13 +64,11 @@ namespace Android.OS
 
         public string GetString(string key) => Get<string>(key, null);
         public int GetInt(string key, int defaultValue) => Get(key, defaultValue);
-        public long GetLong(string key, long defaultValue) => Get(key, defaultValue);
         public bool GetBoolean(string key, bool defaultValue) => Get(key, defaultValue);
         public byte[] GetByteArray(string key) => Get<byte[]>(key, null);
         public IParcelable GetParcelable(string key) => Get<IParcelable>(key, null);
 
         public ICollection<string> KeySet() => map.Keys.ToList();
-        public bool ContainsKey(string key) => map.ContainsKey(key);
         public override string ToString() => "Bundle[{" + string.Join(", ", map.Select(kv => kv.Key + "=" + kv.Value)) + "}]";
     }
 

@@ -16,7 +16,6 @@ namespace Android.Views
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
     [Flags] public enum WindowManagerFlags { KeepScreenOn = 0x80, Secure = 0x2000 }
     public enum WindowFeatures { NoTitle = 1 }
-    [Flags] public enum SoftInput { StateUnspecified = 0 }
     public enum SurfaceType { PushBuffers = 3 }
 
     public class InflateException : Java.Lang.RuntimeException
