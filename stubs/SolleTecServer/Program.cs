@@ -81,8 +81,8 @@ Post<ProcessQrRequest>(A + "solletec/validate", (r, ctx) =>
 });
 
 // Approve and deny: 401 for an unknown device, a PROTECTED code not unlocked by this device, or a Login, Payment or
-// Transaction code of an account this device is not linked to; 404 for an unknown or answered code; 409 when an
-// Activation code's account is already linked to this device. Approving an Activation code links the account.
+// Transaction code of an account this device is not linked to; 404 for an unknown or answered code; 409 when this
+// device already links an account of that name for the Activation code's application and user. Approving links it.
 IResult Respond(ConfirmationRequest r, bool approve)
 {
     if (state.Device(r.DeviceId) == null) return Fail(401);
@@ -93,7 +93,8 @@ IResult Respond(ConfirmationRequest r, bool approve)
     if ((c.Type is QRTypes.Login or QRTypes.Payment or QRTypes.Transaction) && !linked) return Fail(401);
     if (approve && c.Type == QRTypes.Activation)
     {
-        if (linked) return Fail(409);
+        if (state.Links.Any(l => l.DeviceId == r.DeviceId && l.ApplicationId == c.Application && l.UserName == c.User
+                                 && l.AccountName == r.AccountName)) return Fail(409);
         state.Links.Add(new Link { DeviceId = r.DeviceId, ApplicationId = c.Application, UserName = c.User, AccountName = r.AccountName });
     }
     c.Status = approve ? AuthStatus.Approved : AuthStatus.Denied;

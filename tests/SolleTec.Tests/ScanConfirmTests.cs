@@ -158,7 +158,7 @@ public class ScanConfirmTests
         Do(p, "wait 2500");
         Assert.Null(p.Top);  // the status screen closes the app after a login
 
-        p.AddAccount(user, "Savings");
+        p.Link(user, "Savings");
         p.Device.Start();
         string two = Server.Issue("Login", user);
         Assert.Contains("Choose your account to which you want to login", Scan(p, two));
@@ -239,7 +239,8 @@ public class ScanConfirmTests
     {
         string user = User();
         using var p = Linked(user);
-        Scan(p, Server.Issue("Activation", user));  // 409: already linked at the server
+        Server.Call<bool>("/api/authenticator/solletec/approve", new { DeviceId = Id(p), QrData = Server.QrData(Server.Issue("Activation", user)), AccountName = "Other" });
+        Scan(p, Server.Issue("Activation", user));  // 409: "Other" already linked at the server, not kept here
         p.Run("type ediNameText Other");
         Do(p, "button positive");
         Assert.Contains("toast: The device is already linked to the account", Do(p, "tap btnApprove"));
