@@ -93,8 +93,7 @@ IResult Respond(ConfirmationRequest r, bool approve)
     if ((c.Type is QRTypes.Login or QRTypes.Payment or QRTypes.Transaction) && !linked) return Fail(401);
     if (approve && c.Type == QRTypes.Activation)
     {
-        if (state.Links.Any(l => l.DeviceId == r.DeviceId && l.ApplicationId == c.Application && l.UserName == c.User
-                                 && l.AccountName == r.AccountName)) return Fail(409);
+        if (state.Linked(r.DeviceId, c, r.AccountName)) return Fail(409);
         state.Links.Add(new Link { DeviceId = r.DeviceId, ApplicationId = c.Application, UserName = c.User, AccountName = r.AccountName });
     }
     c.Status = approve ? AuthStatus.Approved : AuthStatus.Denied;

@@ -59,8 +59,8 @@ namespace SolleTecServer
 
         public Device Device(string id) => id != null && Devices.TryGetValue(id, out var d) ? d : null;
         public Wallet Wallet(string user) => Wallets.TryGetValue(user ?? "", out var w) ? w : Wallets[user ?? ""] = new Wallet();
-        public bool Linked(string device, Code c) =>
-            Links.Any(l => l.DeviceId == device && l.ApplicationId == c.Application && l.UserName == c.User);
+        public bool Linked(string device, Code c, string account = null) =>  // with an account: that account's name alone
+            Links.Any(l => l.DeviceId == device && l.ApplicationId == c.Application && l.UserName == c.User && (account == null || l.AccountName == account));
 
         /// <summary>The code whose bytes the app sends back as QrData (or whose uid it names); expired codes time out.</summary>
         public Code Code(byte[] qrData) => qrData?.Length == 16 ? Code(new Guid(qrData).ToString()) : null;
