@@ -10,7 +10,7 @@ namespace SharedClient
 
     public class LoadEdhanRequest
     {
-        [ProtoMember(0)]
+        [ProtoMember(2)]
         public string UserName { get; set; }
 
 
@@ -24,7 +24,7 @@ namespace SharedClient
     [ProtoContract]
     public class ENoteRequest
     {
-        [ProtoMember(0)]
+        [ProtoMember(12)]
         public string Appid { get; set; }
 
         [ProtoMember(1)]
@@ -64,7 +64,7 @@ namespace SharedClient
     [ProtoContract]
     public class ConsumeEdhanRequest
     {
-        [ProtoMember(0)]
+        [ProtoMember(5)]
         public string ENoteId { get; set; }
 
         [ProtoMember(1)]
@@ -86,7 +86,7 @@ namespace SharedClient
     [ProtoContract]
     public class BalanceEnquiry
     {
-        [ProtoMember(0)]
+        [ProtoMember(4)]
         public string Username { get; set; }
 
         [ProtoMember(1)]
@@ -102,7 +102,7 @@ namespace SharedClient
     [ProtoContract]
     public class EnoteStatusRequest
     {
-        [ProtoMember(0)]
+        [ProtoMember(2)]
         public string Username { get; set; }
 
         [ProtoMember(1)]
@@ -112,7 +112,7 @@ namespace SharedClient
     [ProtoContract]
     public class ConsumeResponse
     {
-        [ProtoMember(0)]
+        [ProtoMember(4)]
         public string ConsumerUserName { get; set; }
 
         [ProtoMember(1)]
@@ -133,7 +133,7 @@ namespace SharedClient
     [ProtoContract]
     public class NotificationStatusInfo
     {
-		[ProtoMember(0)]
+		[ProtoMember(1)]
 		public string NotificationId { get; set; }
     }
     #endregion

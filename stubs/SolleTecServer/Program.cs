@@ -1,5 +1,5 @@
 // Stand-in for the SolleTec server: the routes SolleTecRestService calls, each taking the Payload the app posts
-// (encrytedData = ASCII bytes of the request's JSON) and answering a Payload whose encrytedData is the JSON of
+// (encrytedData = UTF-8 bytes of the request's JSON) and answering a Payload whose encrytedData is the JSON of
 // the answer, or an empty body with the status code the app handles; plus the relying party's route that issues codes.
 // Run: dotnet run --project stubs/SolleTecServer -- --urls http://127.0.0.1:5080
 using System;
@@ -36,7 +36,7 @@ void Post<T>(string route, Func<T, HttpContext, IResult> handle) => app.MapPost(
     {
         string body = await new StreamReader(ctx.Request.Body).ReadToEndAsync();
         var payload = JsonConvert.DeserializeObject<Payload>(body);
-        var request = JsonConvert.DeserializeObject<T>(Encoding.ASCII.GetString(payload.encrytedData));
+        var request = JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(payload.encrytedData));
         lock (state) return handle(request, ctx);
     }
     catch (Exception e)
@@ -243,7 +243,7 @@ app.MapPost("/api/relyingparty/code", async (HttpContext ctx) =>
         ctx.Response.Headers["X-Push"] = JsonConvert.SerializeObject(new
         {
             UserName = c.User, QrData = c.Bytes, NotificationId = c.Uid, TransactionId = c.Uid, Amount = c.Amount
-        });
+        }, new JsonSerializerSettings { StringEscapeHandling = StringEscapeHandling.EscapeNonAscii });  // a header is ASCII
         return Results.Text(State.QrText(c));
     }
     catch (Exception e) when (e is ArgumentException or JsonException or NullReferenceException)

@@ -1,7 +1,9 @@
+using System;
 using System.Linq;
 using System.Text;
 using Daldavik.Security.VisualCryptography;
 using Newtonsoft.Json;
+using ProtoBuf;
 using SharedClient;
 using Xunit;
 
@@ -48,6 +50,19 @@ namespace SolleTec.Tests
             Assert.Equal("alice", back.UserName);
             Assert.True(payload.timestamp > 0);
             Assert.Null(service.ObjectToPayload(null).encrytedData);
+            Assert.Equal("José Müller", service.PayloadToObject(service.ObjectToPayload("José Müller"), "application/json", 0));
+        }
+
+        // The messages are protobuf contracts too: each contract's model builds, and a Payload comes back whole.
+        [Fact]
+        public void EveryProtoContractRoundTrips()
+        {
+            var contracts = typeof(Payload).Assembly.GetTypes().Where(t => t.IsClass && t.IsDefined(typeof(ProtoContractAttribute), false)).ToList();
+            Assert.Equal(19, contracts.Count);
+            foreach (var t in contracts) ProtoBuf.Meta.RuntimeTypeModel.Default.DeepClone(Activator.CreateInstance(t));
+            var back = Serializer.DeepClone(new Payload { encrytedData = new byte[] { 1, 2 }, identifier = "id", timestamp = 7 });
+            Assert.Equal(new byte[] { 1, 2 }, back.encrytedData);
+            Assert.Equal(("id", 7L), (back.identifier, back.timestamp));
         }
 
         T Read<T>(T value, int classCode) =>

@@ -7,7 +7,7 @@ namespace SharedClient
     [ProtoContract]
     public class ActionRequest
     {
-        [ProtoMember(0)]
+        [ProtoMember(4)]
         public string Appid { get; set; }
 
         [ProtoMember(1)]

@@ -8,7 +8,7 @@ namespace SharedClient
   [ProtoContract]
     public class ConfirmationRequest
     {
-        [ProtoMember(0)]
+        [ProtoMember(8)]
         public byte[] QrData { get; set; }
 
         [ProtoMember(1)]

@@ -8,7 +8,7 @@ namespace SharedClient
     [ProtoContract]
     public class DeleteAccountRequest
     {
-        [ProtoMember(0)]
+        [ProtoMember(3)]
         public string UserName { get; set; }
 
         [ProtoMember(1)]

@@ -8,7 +8,7 @@ namespace SharedClient
     [ProtoContract]
     public class GenerateDeviceRequest
     {
-        [ProtoMember(0)]
+        [ProtoMember(3)]
         public byte[] share { get; set; }
         [ProtoMember(1)]
         public string RegId { get; set; }

@@ -8,7 +8,7 @@ namespace SharedClient
     [ProtoContract]
     public class GenerateSharesRequest
     {
-        [ProtoMember(0)]
+        [ProtoMember(1)]
         public byte[] imageData { get; set; }
     }
 }

@@ -5,7 +5,7 @@ namespace SharedClient
     [ProtoContract]
     public class Payload
     {
-        [ProtoMember(0)]
+        [ProtoMember(4)]
         public byte[] encrytedData { get; set; }
         [ProtoMember(1)]
         public string identifier { get; set; }

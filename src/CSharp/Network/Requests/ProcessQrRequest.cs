@@ -8,7 +8,7 @@ namespace SharedClient
     [ProtoContract]
     public class ProcessQrRequest
     {
-        [ProtoMember(0)]
+        [ProtoMember(5)]
         public byte[] QrData { get; set; }
 
         [ProtoMember(1)]

@@ -5,7 +5,7 @@ namespace SharedClient
     [ProtoContract]
     public class ReportRequest
     {
-        [ProtoMember(0)]
+        [ProtoMember(5)]
         public string UserName { get; set; }
         [ProtoMember(1)]
         public string DeviceId { get; set; }

@@ -8,7 +8,7 @@ namespace SharedClient
     [Serializable]
     public class AuthenticationStatus
     {
-        [ProtoMember(0)]
+        [ProtoMember(1)]
         public AuthStatus status { get; set; }
     }
 }

@@ -31,7 +31,7 @@ namespace SharedClient
     [Serializable]
     public class SolleTecCode
     {
-        [ProtoMember(0)]
+        [ProtoMember(6)]
         public string QrCodePath { get; set; }
         [ProtoMember(1)]
         public string uid { get; set; }
@@ -49,7 +49,7 @@ namespace SharedClient
     [Serializable]
     public class SolleTecInfo
     {
-        [ProtoMember(0)]
+        [ProtoMember(14)]
         public string ApplicationId { get; set; }
 
         [ProtoMember(1)]

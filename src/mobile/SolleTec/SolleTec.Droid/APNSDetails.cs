@@ -5,7 +5,7 @@ namespace SharedClient
 	[ProtoContract]
 	public class APNSDetails
 	{
-        [ProtoMember(0)]
+        [ProtoMember(8)]
         public string DeviceId { get; set; }
 
         [ProtoMember(1)]

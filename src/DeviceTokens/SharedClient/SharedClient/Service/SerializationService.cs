@@ -49,7 +49,7 @@ namespace SharedClient
                 if (type == "application/json")
                 {
                     string jsonString = JsonConvert.SerializeObject(obj);
-                    return Encoding.ASCII.GetBytes(jsonString);
+                    return Encoding.UTF8.GetBytes(jsonString);
                 }
                 return ms.ToArray();
             }
@@ -70,7 +70,7 @@ namespace SharedClient
                 }
                 if(type == "application/json")
                 {
-                    string jsonString = Encoding.ASCII.GetString(arrBytes);
+                    string jsonString = Encoding.UTF8.GetString(arrBytes);
                     switch (Class)
                     {
                         case 0:
