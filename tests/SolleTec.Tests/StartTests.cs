@@ -85,6 +85,17 @@ namespace SolleTec.Tests
         }
 
         [Fact]
+        public void AUserWithTwoLinkedAccountsIsFoundAndLinked()
+        {
+            using var phone = Phone.Enrolled();
+            phone.AddAccount("alice", "Main");
+            phone.AddAccount("alice", "Savings");
+            var data = phone.Resolve("SharedClient.DataLayer");
+            Assert.Equal("Main", (string)data.GetApplicationAccountDetails("alice")?.AccountName);
+            Assert.True(data.CheckAccountLinkedOrNot("alice"));
+        }
+
+        [Fact]
         public void TransactionsOfOneDate()
         {
             using var phone = Phone.Enrolled();

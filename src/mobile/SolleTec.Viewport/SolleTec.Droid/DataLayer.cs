@@ -190,7 +190,7 @@ namespace SharedClient
         {
             try
             {
-                var applnaccount = db.Table<ApplicationAccounts>().SingleOrDefault(v => v.UserName == userName);
+                var applnaccount = db.Table<ApplicationAccounts>().FirstOrDefault(v => v.UserName == userName);
                 if (applnaccount != null)
                 {
                     return applnaccount;
@@ -415,7 +415,7 @@ namespace SharedClient
 
 		public bool CheckAccountLinkedOrNot(string userName)
         {
-            var applnaccount = db.Table<ApplicationAccounts>().SingleOrDefault(v => v.UserName == userName);
+            var applnaccount = db.Table<ApplicationAccounts>().FirstOrDefault(v => v.UserName == userName);
             if (applnaccount != null)
             {
                 return true;
