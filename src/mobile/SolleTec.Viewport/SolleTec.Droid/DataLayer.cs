@@ -390,7 +390,7 @@ namespace SharedClient
                     if (note != null)
                     {
                         db.Delete(enotes);
-                        ENotes cachedNote = _enotes.Where(v => v.NoteId == enotes.NoteId).SingleOrDefault();
+                        ENotes cachedNote = _enotes?.Where(v => v.NoteId == enotes.NoteId).SingleOrDefault();
                         if (cachedNote != null)
                         {
                             _enotes.Remove(cachedNote);
