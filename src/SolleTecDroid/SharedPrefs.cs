@@ -36,6 +36,8 @@ namespace SolleTec.Droid
         {
             spEditor.Clear();
             spEditor.Commit();
+            _share1Data = _deviceId = _gcmregisterId = _pin = _myname = _accountName = _hostURL = null;
+            _selectedBank = 0;
         }
 
         public static Boolean SharesGenerated
@@ -47,7 +49,7 @@ namespace SolleTec.Droid
             }
             set
             {
-                if (_sharesGenerated != value)
+                if (SharesGenerated != value)
                 {
                     _sharesGenerated = value;
                     spEditor.PutBoolean("SharesGenerated", value);
@@ -145,7 +147,7 @@ namespace SolleTec.Droid
             }
             set
             {
-                if (_isPinEnabled != value)
+                if (IsPinEnabled != value)
                 {
                     _isPinEnabled = value;
                     spEditor.PutBoolean("PinEnabled", value);
@@ -244,7 +246,7 @@ namespace SolleTec.Droid
             }
             set
             {
-                if (_selectedBank!= value)
+                if (SelectedBank != value)
                 {
                     _selectedBank = value;
                     spEditor.PutInt("SlectedBank", value);
@@ -287,7 +289,7 @@ namespace SolleTec.Droid
             }
             set
             {
-                if (_isModeSelected != value)
+                if (IsModeSelected != value)
                 {
                     _isModeSelected = value;
                     spEditor.PutBoolean("IsModeSelected", value);
