@@ -473,7 +473,11 @@ namespace SolleTec.Droid
 						OnVerifyTransactionStatusComplete(AuthStatus.Waiting, new ServiceResponseEventArgs(response.StatusCode));
                 });
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                Console.WriteLine("Exception at calling VerifyTransactionStatus:" + e.Message);
+                OnVerifyTransactionStatusComplete(AuthStatus.Waiting, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+            }
         }
 
 
