@@ -41,6 +41,15 @@ namespace SolleTec.Tests
             return path;
         }
 
+        static string[] Shares() => Directory.GetFiles(SolleTecServer.State.Current.SharesDir);
+
+        // Once the server has split the picture, it loses both shares before the app (a second later) fetches them.
+        static void LoseShares(Phone phone, int before)
+        {
+            Until(phone, () => Shares().Length >= before + 2);
+            foreach (var f in Shares()) File.Delete(f);
+        }
+
         [Fact]
         public void PhotoEnrolment()
         {
@@ -111,6 +120,54 @@ namespace SolleTec.Tests
             Assert.DoesNotContain("(disabled)", phone.Run("button positive"));
             Assert.Null(phone.Pref("DeviceId"));
             Assert.Equal(false, phone.Static("SharedPrefs", "SharesGenerated"));
+        }
+
+        [Fact]
+        public void PhotoAfterLeavingTheCameraOrLosingTheShares()
+        {
+            using var phone = Enterprise(Server.Url);
+            phone.Run("tap btnCamera");
+            phone.Run("allow");
+            phone.Run("allow");
+            phone.Run("tap ivswitchcamera");
+            // a login notification takes the user away from the front camera, and back
+            string qr = Convert.ToBase64String(Server.QrData(Server.Issue("Login", "alice")));
+            phone.Run("push login {\"UserName\":\"alice\",\"QrData\":\"" + qr + "\"}");
+            phone.Run("notification 1");
+            Assert.Contains("surfaceView1 [camera 1 preview]", phone.Run("back"));
+
+            int before = Shares().Length;
+            phone.Run("tap ivcapture");
+            LoseShares(phone, before);
+            Until(phone, () => Toasts(phone).Contains("Unable to connect to server,Please try again!!"));
+            Assert.Contains("Unable to connect to server,Please try again!!", Toasts(phone));
+            Assert.DoesNotContain("(disabled)", phone.Screen());
+        }
+
+        [Fact]
+        public void SignatureWhosePictureOrSharesFailIsReported()
+        {
+            using var phone = Enterprise(Server.Url);
+            phone.Run("tap btnSign");
+            phone.Run("allow");
+            phone.Run("allow");
+            // the picture cannot be stored and read back
+            string stored = Path.Combine(phone.DataDir, "files", "sharesPic.png");
+            Directory.CreateDirectory(stored);
+            phone.Run("draw 40,60 120,20 200,90");
+            phone.Run("tap btnSave");
+            Until(phone, () => phone.Device.Hud == null);
+            Assert.Null(phone.Device.Hud);
+            Assert.Contains("Unable to generate SecureShares,Please try again!!", Toasts(phone));
+
+            Directory.Delete(stored);
+            int before = Shares().Length;
+            phone.Run("draw 40,60 120,20 200,90");
+            phone.Run("tap btnSave");
+            LoseShares(phone, before);
+            Until(phone, () => Toasts(phone).Contains("Unable to connect to server,Please try again!!"));
+            Assert.Contains("Unable to connect to server,Please try again!!", Toasts(phone));
+            Assert.Null(phone.Pref("DeviceId"));
         }
     }
 }

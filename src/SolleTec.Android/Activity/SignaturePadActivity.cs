@@ -122,7 +122,9 @@ namespace SolleTec.Droid
             }
             catch (Exception ex)
             {
-
+                AndHUD.Shared.Dismiss(this);
+                Toast.MakeText(this, "Unable to generate SecureShares,Please try again!!", ToastLength.Short).Show();
+                ivShares.Visibility = ViewStates.Gone;
                 return false;
             }
         }
@@ -182,6 +184,12 @@ namespace SolleTec.Droid
                             ivShares.StartAnimation(Util.TranslateView(0, -200, 0, 0));
                             await Task.Delay(1000);
                             Bitmap imgsh1 = await Util.GetImageBitmapFromUrl(SharedPrefs.HostURL + "/Shares/" + shares[0] + ".bmp"); ;
+                            if (imgsh1 == null || shares.Length < 2)
+                            {
+                                Toast.MakeText(this, "Unable to connect to server,Please try again!!", ToastLength.Short).Show();
+                                ivShares.Visibility = ViewStates.Gone;
+                                return;
+                            }
                             ivShares.SetImageBitmap(imgsh1);
                             AndHUD.Shared.ShowToast(this, "SecureShare®1 Generated", MaskType.Clear);
 

@@ -122,6 +122,7 @@ namespace SolleTec.Droid
                         camera = null;
                         previewing = false;
                     }
+                    surfaceview.Holder.AddCallback(this);
                 }
             }
             else
@@ -304,6 +305,14 @@ namespace SolleTec.Droid
                             ivframe.StartAnimation(Util.TranslateView(0, -200, 0, 0));
                             await Task.Delay(1000);
                             Bitmap imgsh1 = await (Util.GetImageBitmapFromUrl(SharedPrefs.HostURL + "/Shares/" + shares[0] + ".bmp"));
+                            if (imgsh1 == null || shares.Length < 2)
+                            {
+                                Toast.MakeText(this, "Unable to connect to server,Please try again!!", ToastLength.Short).Show();
+                                ivframe.SetImageResource(Resource.Drawable.icon);
+                                ivcapture.Enabled = true;
+                                ivswitchcamera.Enabled = true;
+                                return;
+                            }
                             ivframe.SetImageBitmap(imgsh1);
                             AndHUD.Shared.ShowToast(this, "SecureShare®1 Generated");
                             ivframe.StartAnimation(Util.TranslateView(250, 0, 0, 0));
@@ -560,7 +569,7 @@ namespace SolleTec.Droid
         {
             try
             {
-                camera = Android.Hardware.Camera.Open();
+                camera = Android.Hardware.Camera.Open(camid);
                 Android.Hardware.Camera.Parameters p = camera.GetParameters();
                 if (this.Resources.Configuration.Orientation != Android.Content.Res.Orientation.Landscape)
                 {
