@@ -58,6 +58,7 @@ namespace SolleTec.Droid
             ivswitchcamera.Visibility = ViewStates.Visible;
             overlayView.FindViewById(Resource.Id.ivcapture).Click += delegate
             {
+                if (camera == null) return;
                 camera.TakePicture(this, this, this);
                 ivcapture.Enabled = false;
                 ivswitchcamera.Enabled = false;
@@ -116,7 +117,7 @@ namespace SolleTec.Droid
                         camera.StartPreview();
                         previewing = true;
                     }
-                    catch (Java.IO.IOException e)
+                    catch (Java.Lang.Exception e)
                     {
                         camera.Release();
                         camera = null;
@@ -153,9 +154,10 @@ namespace SolleTec.Droid
                 Android.Net.Uri outboundUri = this.ContentResolver.Insert(MediaStore.Images.Media.ExternalContentUri, new ContentValues());
                 string filePath = this.FilesDir.AbsolutePath + "/sharesPic.png";
                 Java.IO.File file = new Java.IO.File(filePath);
+                FileOutputStream fos = null;
                 try
                 {
-                    FileOutputStream fos = new FileOutputStream(file);
+                    fos = new FileOutputStream(file);
                     fos.Write(data, 0, data.Length);
                     Android.Graphics.BitmapFactory.Options options = await GetBitmapOptionsOfImageAsync(filePath);
 
@@ -208,10 +210,20 @@ namespace SolleTec.Droid
                 catch (Java.IO.FileNotFoundException e)
                 {
                     System.Console.WriteLine(e.StackTrace);
+                    camera.StartPreview();
+                    ivcapture.Enabled = true;
+                    ivswitchcamera.Enabled = true;
                 }
-                catch (Java.IO.IOException e)
+                catch (System.Exception e)
                 {
                     System.Console.WriteLine(e.StackTrace);
+                    camera.StartPreview();
+                    ivcapture.Enabled = true;
+                    ivswitchcamera.Enabled = true;
+                }
+                finally
+                {
+                    if (fos != null) fos.Close();
                 }
             }
         }
@@ -252,6 +264,11 @@ namespace SolleTec.Droid
             }
             catch (System.Exception e)
             {
+                AndHUD.Shared.Dismiss(this);
+                Toast.MakeText(this, "Unable to generate SecureShares,Please try again!!", ToastLength.Short).Show();
+                ivframe.SetImageResource(Resource.Drawable.icon);
+                ivcapture.Enabled = true;
+                ivswitchcamera.Enabled = true;
                 return false;
             }
         }
@@ -363,6 +380,15 @@ namespace SolleTec.Droid
                         });
                     }
                     break;
+                default:
+                    RunOnUiThread(() =>
+                    {
+                        ivframe.SetImageResource(Resource.Drawable.icon);
+                        Toast.MakeText(this, "Unable to connect to server,Please try again!!", ToastLength.Short).Show();
+                        ivcapture.Enabled = true;
+                        ivswitchcamera.Enabled = true;
+                    });
+                    break;
             }
         }
         #endregion
@@ -378,6 +404,8 @@ namespace SolleTec.Droid
                     alertDialogBuilder.SetMessage("Request Timedout!!Error:Unable to connect to server,Please try again");
                     alertDialogBuilder.SetPositiveButton("Ok", (s, ev) =>
                     {
+                        ivcapture.Enabled = true;
+                        ivswitchcamera.Enabled = true;
                     });
                     RunOnUiThread(() => { alertDialogBuilder.Show(); });
                     break;
@@ -385,6 +413,8 @@ namespace SolleTec.Droid
                     RunOnUiThread(() =>
                     {
                         Toast.MakeText(this, "Internal Server Error", ToastLength.Short).Show();
+                        ivcapture.Enabled = true;
+                        ivswitchcamera.Enabled = true;
                     });
                     break;
 
@@ -392,6 +422,8 @@ namespace SolleTec.Droid
                     RunOnUiThread(() =>
                     {
                         Toast.MakeText(this, "New Users can not be assigned to this server", ToastLength.Short).Show();
+                        ivcapture.Enabled = true;
+                        ivswitchcamera.Enabled = true;
                     });
                     break;
                 case HttpStatusCode.OK:
@@ -400,6 +432,8 @@ namespace SolleTec.Droid
                         RunOnUiThread(() =>
                         {
                             Toast.MakeText(this, "Unable to connect to server,Please try again!!", ToastLength.Short).Show();
+                            ivcapture.Enabled = true;
+                            ivswitchcamera.Enabled = true;
                         });
                     }
                     else
@@ -588,7 +622,7 @@ namespace SolleTec.Droid
             }
             catch (System.Exception e)
             {
-
+                Toast.MakeText(this, "Camera not available", ToastLength.Short).Show();
             }
         }
 
