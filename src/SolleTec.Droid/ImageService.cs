@@ -16,8 +16,8 @@ namespace SolleTec.Droid
         {
             return Task.Run(() =>
             {
-                Bitmap original = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length);
-                Bitmap resized = Bitmap.CreateScaledBitmap(original, (int)width, (int)height, false);
+                using (Bitmap original = BitmapFactory.DecodeByteArray(imageData, 0, imageData.Length))
+                using (Bitmap resized = Bitmap.CreateScaledBitmap(original, (int)width, (int)height, false))
                 using (var stream = new MemoryStream())
                 {
                     resized.Compress(Bitmap.CompressFormat.Png, 100, stream);

@@ -55,6 +55,12 @@ namespace SolleTec.Droid
             btnSign.Click += BtnSign_Click;  
         }
 
+        protected override void OnDestroy()
+        {
+            AppPermissions.PermissionGranted -= AppPermissions_PermissionGranted;
+            base.OnDestroy();
+        }
+
         private void BtnCamera_Click(object sender, EventArgs e)
         {
             AppPermissions.CheckCameraPermission(layout,"Camera",0);
@@ -164,6 +170,7 @@ namespace SolleTec.Droid
         }
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
+            if (grantResults.Length == 0) return;
             switch (requestCode)
             {
                 case 0:

@@ -324,7 +324,7 @@ namespace SolleTec.Droid
                             Insights.Identify(SharedPrefs.DeviceID, "DeviceId", SharedPrefs.DeviceID);
 
                             Intent intent = new Intent(this, typeof(ScanActivity));
-                            intent.SetFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTask);
+                            intent.SetFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTask | ActivityFlags.NewTask);
                             this.StartActivity(intent);
                             Finish();
                         });
