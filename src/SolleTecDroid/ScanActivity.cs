@@ -200,6 +200,7 @@ namespace SolleTec.Droid
                             {
                                 if (!Util.IsNetworkAvailable)
                                 {
+                                    scanResp = string.Empty;
                                     byte[] counterbytes = new byte[3];
                                     for (int i = 0; i < 3; i++)
                                     {
@@ -236,6 +237,7 @@ namespace SolleTec.Droid
                                     }
                                     else
                                     {
+                                        scanResp = string.Empty;
                                         Toast.MakeText(this, "Please check your Network Connection and try again", ToastLength.Short).Show();
                                         Finish();
                                         StartActivity(typeof(ScanActivity));
@@ -296,6 +298,7 @@ namespace SolleTec.Droid
             switch (e.StatusCode)
             {
                 case default(HttpStatusCode):
+                    scanResp = string.Empty;
                     alertDialogBuilder.SetMessage("Request Timedout!!Error:Unable to connect to server,Please try again");
                     alertDialogBuilder.SetPositiveButton("Ok", (EventHandler<DialogClickEventArgs>)((s, ev) =>
                     {
@@ -308,6 +311,7 @@ namespace SolleTec.Droid
                     });
                     break;
                 case HttpStatusCode.InternalServerError:
+                default:
                     this.RunOnUiThread(() =>
                     {
                         Toast.MakeText(this, "Internal Server Error", ToastLength.Short).Show();

@@ -93,6 +93,9 @@ public class ScanConfirmTests
         var counter = Server.QrData(code).Reverse().Take(3).ToArray();
         Assert.Equal(counter, (byte[])decode.Invoke(null, new object[] { offline, System.Text.Base32.FromBase32String(Id(p)) }));
         Assert.NotEqual(counter, (byte[])decode.Invoke(null, new object[] { offline, System.Text.Base32.FromBase32String(Id(Phone.Enrolled())) }));
+        Do(p, "button positive");
+        p.Run("network on");
+        Assert.Contains("Give a name to this account", Scan(p, code));  // the same code, now online
     }
 
     [Fact]
@@ -109,9 +112,11 @@ public class ScanConfirmTests
             Assert.Contains("toast: Internal Server Error", Scan(p, Server.Issue("Login", User())));
         using (var p = EnrolledAt("http://127.0.0.1:1"))
         {
-            Assert.Contains("Request Timedout!!Error:Unable to connect to server", Scan(p, Server.Issue("Login", User())));
+            string code = Server.Issue("Login", User());
+            Assert.Contains("Request Timedout!!Error:Unable to connect to server", Scan(p, code));
             Do(p, "button positive");
             Assert.Equal("ScannerActivity", p.Top);
+            Assert.Contains("Request Timedout!!Error:Unable to connect to server", Scan(p, code));  // tried again
         }
     }
 
