@@ -46,7 +46,7 @@ public class ScanConfirmTests
     }
 
     // Enrolled, its HostURL pointing at host instead.
-    static Phone EnrolledAt(string host)
+    internal static Phone EnrolledAt(string host)
     {
         string dir;
         using (var p = Phone.Enrolled()) dir = p.DataDir;
@@ -55,15 +55,29 @@ public class ScanConfirmTests
         return new Phone(dir);
     }
 
-    // A server that answers 500 to everything.
-    static string Failing()
+    // A server that answers each request as answer says.
+    static string Listen(Action<HttpListenerContext> answer)
     {
         var t = new TcpListener(IPAddress.Loopback, 0); t.Start();
         string url = "http://127.0.0.1:" + ((IPEndPoint)t.LocalEndpoint).Port; t.Stop();
         var l = new HttpListener(); l.Prefixes.Add(url + "/"); l.Start();
-        new Thread(() => { while (true) { var c = l.GetContext(); c.Request.InputStream.CopyTo(Stream.Null); c.Response.StatusCode = 500; c.Response.Close(); } }) { IsBackground = true }.Start();
+        new Thread(() => { while (true) { var c = l.GetContext(); answer(c); c.Response.Close(); } }) { IsBackground = true }.Start();
         return url;
     }
+
+    // A server that answers 500 to everything.
+    static string Failing() => Listen(c => { c.Request.InputStream.CopyTo(Stream.Null); c.Response.StatusCode = 500; });
+
+    // A server that hands each request on to the stand-in, but answers approve, deny and delete with false.
+    static readonly HttpClient http = new HttpClient();
+    internal static string Refusing() => Listen(c =>
+    {
+        string path = c.Request.Url.AbsolutePath, body = new StreamReader(c.Request.InputStream).ReadToEnd();
+        var on = Regex.IsMatch(path, "/(approve|deny|delete)$") ? null : http.PostAsync(Server.Url + path, new StringContent(body, Encoding.UTF8, "application/json")).Result;
+        c.Response.StatusCode = on == null ? 200 : (int)on.StatusCode;
+        c.Response.OutputStream.Write(Encoding.UTF8.GetBytes(on?.Content.ReadAsStringAsync().Result
+            ?? Newtonsoft.Json.JsonConvert.SerializeObject(new SharedClient.SerializationService().ObjectToPayload(false))));
+    });
 
 
     [Fact]
@@ -167,6 +181,7 @@ public class ScanConfirmTests
         p.Device.Start();
         string two = Server.Issue("Login", user);
         Assert.Contains("Choose your account to which you want to login", Scan(p, two));
+        Assert.Contains("Choose your account to which you want to login", Do(p, "button positive"));  // none chosen yet
         Do(p, "choose 1");
         Do(p, "button positive");
         Assert.Contains("Login Denied", Do(p, "tap btnDeny"));
@@ -255,5 +270,20 @@ public class ScanConfirmTests
         Scan(p, code);
         Server.Call<bool>("/api/authenticator/solletec/deny", new { DeviceId = Id(p), QrData = Server.QrData(code), AccountName = "Main" });
         Assert.Contains("toast: Invalid Code", Do(p, "tap btnApprove"));
+    }
+
+    [Fact]
+    public void AnAnswerTheServerTurnsDownIsNoSuccess()
+    {
+        string user = User();
+        using var p = EnrolledAt(Refusing());
+        p.Link(user, "Main");
+        string a = Server.Issue("Login", user), d = Server.Issue("Payment", user, message: "5.00,TX-4");
+        Scan(p, a);
+        Assert.Contains("toast: Unable to connect to server,Please try again!!", Do(p, "tap btnApprove"));
+        Assert.Equal("ScannerActivity", p.Top);
+        Scan(p, d);
+        Assert.Contains("toast: Unable to connect to server,Please try again!!", Do(p, "tap btnDeny"));
+        Assert.Empty(Log(p));
     }
 }

@@ -240,7 +240,7 @@ namespace SolleTec.Droid
 					selAccountDialogBuilder.SetTitle("Choose your account to which you want to login");
 					selAccountDialogBuilder.SetSingleChoiceItems(accountNames, -1, ItemClicked);
 					selAccountDialogBuilder.SetCancelable(false);
-					selAccountDialogBuilder.SetPositiveButton("Ok", (s, e) => { });
+					selAccountDialogBuilder.SetPositiveButton("Ok", (s, e) => { if (string.IsNullOrEmpty(accountName)) selAccountDialogBuilder.Show(); });
 					selAccountDialogBuilder.SetNegativeButton("Cancel", (s, e) => 
 					{
 						Finish();
@@ -509,7 +509,7 @@ namespace SolleTec.Droid
 					});
 					break;
 				case HttpStatusCode.OK:
-					if (sender == null)
+					if (sender == null || !(bool)sender)
 					{
 						RunOnUiThread(() => {
 							Toast.MakeText(this, "Unable to connect to server,Please try again!!", ToastLength.Short).Show();
@@ -866,7 +866,7 @@ namespace SolleTec.Droid
 					});
 					break;
 				case HttpStatusCode.OK:
-					if (sender == null)
+					if (sender == null || !(bool)sender)
 					{
 						RunOnUiThread(() => {
 							Toast.MakeText(this, "Unable to connect to server,Please try again!!", ToastLength.Short).Show();
