@@ -61,6 +61,31 @@ namespace SolleTec.Tests
         }
 
         [Fact]
+        public void SeveralSelectedAccountsAreAllDeleted()
+        {
+            using var phone = Phone.Enrolled();
+            Link(phone, "alice", "Main"); Link(phone, "bob", "Savings"); Link(phone, "carol", "Cards");
+            phone.Run("tap ivaccount"); phone.Run("hold accountList 0"); phone.Run("hold accountList 2");
+            phone.Run("menu action_delete");
+            var s = phone.Run("button positive");
+            Assert.Contains("row 0: Savings | bob", s);
+            Assert.DoesNotContain("row 1", s);
+            Assert.False(LinkedAtServer(phone, "alice") || LinkedAtServer(phone, "carol"));
+            Assert.True(LinkedAtServer(phone, "bob"));
+        }
+
+        [Fact]
+        public void DeleteTheServerTurnsDownKeepsTheAccount()
+        {
+            using var phone = ScanConfirmTests.EnrolledAt(ScanConfirmTests.Refusing());
+            Link(phone, "erin", "Home");
+            phone.Run("tap ivaccount"); phone.Run("hold accountList 0"); phone.Run("menu action_delete");
+            var s = phone.Run("button positive");
+            Assert.Contains("toast: Unable to connect to server,Please try again!!", s);
+            Assert.Contains("row 0: Home | erin", s);
+        }
+
+        [Fact]
         public void WrongPinAndServerRefusalKeepTheAccountTheLastDeleteEmptiesTheList()
         {
             using var phone = Phone.Enrolled();

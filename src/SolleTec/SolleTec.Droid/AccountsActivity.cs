@@ -13,6 +13,7 @@ using Android.Content.PM;
 using ZXing;
 using ZXing.Common;
 using System.Collections.ObjectModel;
+using System.Collections.Generic;
 using Android.Graphics;
 using Java.Util;
 using Java.IO;
@@ -35,6 +36,7 @@ namespace SolleTec.Droid
 		AccountsAdapter AccAdapter;
 		ActionMode _actionMode;
 		ApplicationAccounts selaccount;
+		List<ApplicationAccounts> selaccounts = new List<ApplicationAccounts>();
 		AlertDialog.Builder alertDialogBuilder;
 		DeleteAccountRequest deleteacntreqArgs;
 
@@ -115,12 +117,14 @@ namespace SolleTec.Droid
 					{
 						SparseBooleanArray selected = AccAdapter.GetSelectedIds();
 						//Remove selected items following the ids
+						selaccounts.Clear();
 						for (int i = (selected.Size() - 1); i >= 0; i--)
 						{
 							if (selected.ValueAt(i))
 							{
 								int pos = (int)AccAdapter.GetItem(selected.KeyAt(i));
 								selaccount = accounts[pos];
+								selaccounts.Add(selaccount);
 								deleteacntreqArgs = new DeleteAccountRequest();
 								deleteacntreqArgs.AccountName = accounts[pos].AccountName;
 								deleteacntreqArgs.UserName = accounts[pos].UserName;
@@ -260,6 +264,7 @@ namespace SolleTec.Droid
 					});
 					return;
 				case HttpStatusCode.InternalServerError:
+				default:
 					RunOnUiThread(() =>
 					{
 						Toast.MakeText(this, "Internal Server Error", ToastLength.Short).Show();
@@ -273,7 +278,7 @@ namespace SolleTec.Droid
 					return;
 				case HttpStatusCode.OK:
 					{
-						if (sender == null)
+						if (sender == null || !(bool)sender)
 						{
 							RunOnUiThread(() =>
 							{
@@ -291,6 +296,19 @@ namespace SolleTec.Droid
 								{
 									AccountsList.Visibility = ViewStates.Gone;
 									NoAccounts.Visibility = ViewStates.Visible;
+								}
+								//then the next of the selected accounts
+								selaccounts.Remove(selaccount);
+								if (selaccounts.Count > 0)
+								{
+									selaccount = selaccounts[0];
+									deleteacntreqArgs = new DeleteAccountRequest();
+									deleteacntreqArgs.AccountName = selaccount.AccountName;
+									deleteacntreqArgs.UserName = selaccount.UserName;
+									deleteacntreqArgs.DeviceId = SharedPrefs.DeviceID;
+									AndHUD.Shared.Show(this, "Please Wait...Deleting the Linked Account", -1, MaskType.Clear, null);
+									service.DeleteLinkedAccountComplete += ServiceAccess_DeleteLinkedAccountComplete;
+									service.DeleteLinkedAccount(deleteacntreqArgs);
 								}
 							});
 						}
