@@ -49,7 +49,8 @@ namespace SolleTec.Droid
                 }
             }
 
-            Util.notificationManager.CancelAll();
+            if (Util.IsNetworkAvailable)
+                Util.notificationManager.CancelAll();
 
             if (ActionFrom.Equals("Approve"))
             {
@@ -105,6 +106,10 @@ namespace SolleTec.Droid
                 App.Resolve<ISolleTecRestService>().DenySolleTecCodeComplete += ServiceAccess_DenySolleTecComplete;
                 App.Resolve<ISolleTecRestService>().DenySolleTecCode(qrRequestArgs);
             }
+            else
+            {
+                ShowErrorNotification("Please check your network connection and try again!!");
+            }
         }
 
         private void CallApproveService()
@@ -122,6 +127,10 @@ namespace SolleTec.Droid
             {
                 App.Resolve<ISolleTecRestService>().ApproveSolleTecCodeComplete += ServiceAccess_ApproveSolleTecComplete;
                 App.Resolve<ISolleTecRestService>().ApproveSolleTecCode(qrRequestArgs);
+            }
+            else
+            {
+                ShowErrorNotification("Please check your network connection and try again!!");
             }
         }
 
@@ -147,7 +156,7 @@ namespace SolleTec.Droid
 					ShowErrorNotification("The device is already linked to the account");
 					break;
 				case HttpStatusCode.OK:
-					if (sender == null)
+					if (sender == null || !(bool)sender)
 					{
 						ShowErrorNotification("Unable to connect to server,Please try again!!");
 						return;
@@ -178,7 +187,7 @@ namespace SolleTec.Droid
 					ShowErrorNotification("The device is already linked to the account");
 					break;
 				case HttpStatusCode.OK:
-					if (sender == null)
+					if (sender == null || !(bool)sender)
 					{
 						ShowErrorNotification("Unable to connect to server,Please try again!!");
 						return;

@@ -84,6 +84,31 @@ namespace SolleTec.Tests
             Assert.True(Until(() => phone.Screen().Contains("notification 4: Confirmation Error | Invalid Code")));
         }
 
+        // A message without a type is shown as a login's; an answer given offline keeps its notification and says why;
+        // an answer the server turns down says so.
+        [Fact]
+        public void UntypedMessageOfflineAnswerAndRefusal()
+        {
+            using var phone = Linked();
+            var login = Code("Login");
+            dynamic intent = Activator.CreateInstance(((object)phone.Device).GetType().Assembly.GetType("Android.Content.Intent"), "com.google.android.c2dm.intent.RECEIVE");
+            intent.PutExtra("payload", Convert.ToBase64String(Encoding.UTF8.GetBytes(login.push)));
+            phone.Device.Application.SendBroadcast(intent);
+            Assert.Contains("notification 1: Authentication Confirmation", phone.Run("network off"));
+            var screen = phone.Run("notification 1 Approve");
+            Assert.Contains("notification 4: Confirmation Error | Please check your network connection and try again!!", screen);
+            Assert.Contains("notification 1: Authentication Confirmation", screen);
+            phone.Run("network on");
+            phone.Run("notification 1 Approve");
+            Assert.Equal("Approved", Status(login.uid, "Approved"));
+
+            using var refused = ScanConfirmTests.EnrolledAt(ScanConfirmTests.Refusing());
+            refused.Link("alice", "Main");
+            refused.Run("push login " + Code("Login").push);
+            refused.Run("notification 1 Approve");
+            Assert.True(Until(() => refused.Screen().Contains("notification 4: Confirmation Error | Unable to connect to server,Please try again!!")));
+        }
+
         [Fact]
         public void TapOpensValidationThenConfirmation()
         {

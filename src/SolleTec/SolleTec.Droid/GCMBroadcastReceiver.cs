@@ -71,7 +71,7 @@ namespace SolleTec.Droid
 					String Version = pInfo.VersionName;
 					devicedata.appversion = Version;
 					devicedata.Platform = "Android";
-					devicedata.MobileVersion = Build.VERSION.Codename;
+					devicedata.MobileVersion = Build.VERSION.Release;
 
 					devicedata.isproduction =  true;
 
@@ -96,7 +96,7 @@ namespace SolleTec.Droid
 		private void ShowNotification(Intent intent)
 		{
 			var data = intent.Extras.GetString("payload");
-			var notificationTyp = intent.Extras.GetString("type");
+			var notificationTyp = intent.Extras.GetString("type") ?? string.Empty;
 			var base64EncodedBytes = System.Convert.FromBase64String(data);
 			var decodedString = System.Text.Encoding.UTF8.GetString(base64EncodedBytes);
 			if (!String.IsNullOrEmpty(decodedString))
