@@ -65,11 +65,13 @@ namespace SolleTec.Droid
                 else
                 {
                     Toast.MakeText(this, "Some problem at retriving the data", ToastLength.Short).Show();
+                    Finish();
                 }
             }
             catch (Exception ex)
             {
-
+                Toast.MakeText(this, "This is not a Valid Code", ToastLength.Short).Show();
+                Finish();
             }
         }
 
@@ -113,6 +115,8 @@ namespace SolleTec.Droid
                     RunOnUiThread(() =>
                     {
                         Toast.MakeText(this, "Invalid Password", ToastLength.Short).Show();
+                        Finish();
+                        StartActivity(typeof(ScanActivity));
                     });
                     break;
                 case HttpStatusCode.OK:

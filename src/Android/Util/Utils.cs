@@ -83,7 +83,7 @@ namespace SolleTec.Droid
             get
             {
                 telephony = (Android.Telephony.TelephonyManager)context.GetSystemService(Context.TelephonyService);
-                if (_imei != null)
+                if (_imsi == null)
                 {
                     _imsi = telephony.SubscriberId;
                 }
