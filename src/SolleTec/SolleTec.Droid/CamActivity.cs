@@ -291,6 +291,7 @@ namespace SolleTec.Droid
                     RunOnUiThread(() => { alertDialogBuilder.Show(); });
                     break;
                 case HttpStatusCode.InternalServerError:
+                default:
                     RunOnUiThread(() =>
                     {
                         ivframe.SetImageResource(Resource.Drawable.icon);
@@ -379,15 +380,6 @@ namespace SolleTec.Droid
                             }
                         });
                     }
-                    break;
-                default:
-                    RunOnUiThread(() =>
-                    {
-                        ivframe.SetImageResource(Resource.Drawable.icon);
-                        Toast.MakeText(this, "Unable to connect to server,Please try again!!", ToastLength.Short).Show();
-                        ivcapture.Enabled = true;
-                        ivswitchcamera.Enabled = true;
-                    });
                     break;
             }
         }
