@@ -344,7 +344,7 @@ namespace SolleTec.Droid
                             await Task.Delay(1000);
 
 
-                            byte[] btk14;
+                            byte[] share0;
                             using (MemoryStream stream = new MemoryStream())
                             {
                                 imgsh1.Compress(Bitmap.CompressFormat.Png, 0, stream);
@@ -352,9 +352,9 @@ namespace SolleTec.Droid
                                 var Hash = SHA256.Create();
                                 var hh = Hash.ComputeHash(image1);
                                 VCBinary vc = new VCBinary(50);
-                                byte[][] btkn = new byte[2][];
-                                btkn = vc.CreateShares(hh, 2);
-                                btk14 = btkn[0];
+                                byte[][] sharesList = new byte[2][];
+                                sharesList = vc.CreateShares(hh, 2);
+                                share0 = sharesList[0];
                             }
                             AndHUD.Shared.ShowToast(this, "SecureShares Successfully Generated");
                             AndHUD.Shared.Dismiss(this);
@@ -365,7 +365,7 @@ namespace SolleTec.Droid
 
                                 AndHUD.Shared.Show(this, "Please Wait...Generating DeviceID", -1, MaskType.Black);
                                 GenerateDeviceRequest request = new GenerateDeviceRequest();
-                                request.share = btk14;
+                                request.share = share0;
                                 request.RegId = SharedPrefs.GCMRegisterationId;
                                 request.Deviceversion = Util.DeviceVersion;
                                 App.Resolve<ISolleTecRestService>().GenerateDeviceIdComplete += ServiceAccess_GenerateDeviceIDComplete;

@@ -96,9 +96,9 @@ namespace SharedClient
             {
                 if (_appAccounts == null || _appAccounts.Count ==0)
                 {
-                    var weatherForecasts = db
+                    var accounts = db
                         .Table<ApplicationAccounts>().ToList();
-                   _appAccounts = new ObservableCollection<ApplicationAccounts>(weatherForecasts);
+                   _appAccounts = new ObservableCollection<ApplicationAccounts>(accounts);
                   
                 }
                 return _appAccounts;
@@ -110,9 +110,9 @@ namespace SharedClient
             {
                 if (_myTransactions == null)
                 {
-                    var weatherForecasts = db
+                    var transactions = db
                         .Table<Transaction>().ToList();
-        _myTransactions = new ObservableCollection<Transaction>(weatherForecasts);
+        _myTransactions = new ObservableCollection<Transaction>(transactions);
       }
                 return _myTransactions;
             }
@@ -122,17 +122,17 @@ namespace SharedClient
         {
 			  if(_myTransactions!= null)
             {
-				var weatherForecasts = _myTransactions.ToList();
-                var latestLogsFound = weatherForecasts.Where(log => log.TransactionDate.Date == date.Date);
+				var transactions = _myTransactions.ToList();
+                var latestLogsFound = transactions.Where(log => log.TransactionDate.Date == date.Date);
                 return new ObservableCollection<Transaction>(latestLogsFound);
             } 
 			return new ObservableCollection<Transaction>();
         }
 		public ObservableCollection<Transaction> TransactionListdates(DateTime date)
         {
-            var weatherForecasts = db
+            var transactions = db
                 .Table<Transaction>().ToList();
-            var latestLogsFound = weatherForecasts.Where(log => log.TransactionDate.Date == date.Date);
+            var latestLogsFound = transactions.Where(log => log.TransactionDate.Date == date.Date);
             return new ObservableCollection<Transaction>(latestLogsFound);
         }
         public List<ApplicationAccounts> LinkedApplicationAccounts(string applicationId, string username)
@@ -344,9 +344,9 @@ namespace SharedClient
             {
                 if (_enotes == null || _enotes.Count == 0)
                 {
-                    var weatherForecasts = db
+                    var notes = db
                         .Table<ENotes>().ToList();
-                    _enotes = new ObservableCollection<ENotes>(weatherForecasts);
+                    _enotes = new ObservableCollection<ENotes>(notes);
 
                 }
                 return _enotes;
