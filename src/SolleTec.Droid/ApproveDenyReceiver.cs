@@ -217,7 +217,7 @@ namespace SolleTec.Droid
             mErrorNotif = errorBuilder.Build();
 
             if (mErrorNotif != null)
-                NotifyWrapper(4, mErrorNotif);
+                NotifyWrapper((int)NotifyId.Error, mErrorNotif);
         }
 
         void NotifyWrapper(int id, Notification notification)

@@ -262,7 +262,7 @@ namespace SolleTec.Droid
 
 			if (mNotif != null)
 			{
-				NotifyWrapper(2, mNotif);
+				NotifyWrapper((int)NotifyId.CartPayment, mNotif);
 			}
 		}
 		#endregion
@@ -316,7 +316,7 @@ namespace SolleTec.Droid
 
 			if (mNotif != null)
 			{
-				NotifyWrapper(1, mNotif);
+				NotifyWrapper((int)NotifyId.Login, mNotif);
 			}
 		}
 

@@ -100,7 +100,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at calling Generate DeviceID:" + e.Message);
-                OnGenerateDeviceIdComplete(null, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnGenerateDeviceIdComplete(null, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
         }
 
@@ -137,7 +137,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at calling Generate DeviceID:" + e.Message);
-                OnGenerateDeviceIdComplete(null, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnGenerateDeviceIdComplete(null, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
         }
 
@@ -182,7 +182,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at calling ValidateSolleTec:" + e.Message);
-                OnValidateSolleTecComplete(null, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnValidateSolleTecComplete(null, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
         }
 
@@ -232,7 +232,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at calling ApproveSolleTec:" + e.Message);
-                OnApproveSolleTecCodeComplete(false, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnApproveSolleTecCodeComplete(false, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
         }
 
@@ -279,7 +279,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at calling DenySolleTec:" + e.Message);
-                OnDenySolleTecCodeComplete(false, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnDenySolleTecCodeComplete(false, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
         }
 
@@ -327,7 +327,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at calling DeleteLinkedAccount:" + e.Message);
-                OnDeleteLinkedAccountCompelte(false, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnDeleteLinkedAccountCompelte(false, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
         }
 
@@ -382,7 +382,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at calling OnGenerateActionQrCodeComplete:" + e.Message);
-                OnGenerateActionQrCodeComplete(null, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnGenerateActionQrCodeComplete(null, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
         }
 
@@ -429,7 +429,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at calling ExtractBase64FromUID:" + e.Message);
-                OnExtractBase64FromUIDComplete(null, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnExtractBase64FromUIDComplete(null, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
 
         }
@@ -476,7 +476,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at calling VerifyTransactionStatus:" + e.Message);
-                OnVerifyTransactionStatusComplete(AuthStatus.Waiting, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnVerifyTransactionStatusComplete(AuthStatus.Waiting, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
         }
 
@@ -522,7 +522,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at calling OnGenerateEnoteQRCodeComplete:" + e.Message);
-                OnGenerateEnoteQRCodeComplete(null, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnGenerateEnoteQRCodeComplete(null, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
         }
 
@@ -567,7 +567,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at calling LoadMoney:" + e.Message);
-                OnLoadMoneyComplete(false, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnLoadMoneyComplete(false, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
         }
 
@@ -612,7 +612,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at Balance Enquiry:" + e.Message);
-                OnBalanceEnquiryComplete(null, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnBalanceEnquiryComplete(null, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
         }
 
@@ -659,7 +659,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at Consume ENote:" + e.Message);
-                OnConsumeENoteComplete(null, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnConsumeENoteComplete(null, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
         }
 
@@ -704,7 +704,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at Get EnoteStatus:" + e.Message);
-                OnGetEnoteStatusComplete(null, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnGetEnoteStatusComplete(null, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
         }
 
@@ -748,7 +748,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at DeviceInfo:" + e.Message);
-                OnSendDeviceInfoComplete(false, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnSendDeviceInfoComplete(false, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
         }
 
@@ -793,7 +793,7 @@ namespace SolleTec.Droid
             catch (Exception e)
             {
                 Console.WriteLine("Exception at PushnotificationACK:" + e.Message);
-                OnSendPushNotifAckComplete(false, new ServiceResponseEventArgs((HttpStatusCode)412, e.Message));
+                OnSendPushNotifAckComplete(false, new ServiceResponseEventArgs(HttpStatusCode.PreconditionFailed, e.Message));
             }
         }
     }
