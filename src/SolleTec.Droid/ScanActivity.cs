@@ -208,12 +208,12 @@ namespace SolleTec.Droid
                                     }
                                     string mycaptcha = Util.EncodeCaptcha(counterbytes);
                                     alertDialogBuilder.SetMessage("Offline Code:   " + mycaptcha);
-                                    alertDialogBuilder.SetPositiveButton("Ok", (EventHandler<DialogClickEventArgs>)((s, ev) =>
+                                    alertDialogBuilder.SetPositiveButton("Ok", (s, ev) =>
                                     {
                                         Finish();
                                         System.Console.WriteLine(BitConverter.ToString(Util.DecodeCaptcha(mycaptcha, System.Text.Base32.FromBase32String(SharedPrefs.DeviceID))));
                                         StartActivity(typeof(ScanActivity));
-                                    }));
+                                    });
                                     this.RunOnUiThread(() =>
                                     {
                                         alertDialogBuilder.Show();
@@ -300,11 +300,11 @@ namespace SolleTec.Droid
                 case default(HttpStatusCode):
                     scanResp = string.Empty;
                     alertDialogBuilder.SetMessage("Request Timedout!!Error:Unable to connect to server,Please try again");
-                    alertDialogBuilder.SetPositiveButton("Ok", (EventHandler<DialogClickEventArgs>)((s, ev) =>
+                    alertDialogBuilder.SetPositiveButton("Ok", (s, ev) =>
                     {
                         Finish();
                         StartActivity(typeof(ScanActivity));
-                    }));
+                    });
                     this.RunOnUiThread(() =>
                     {
                         alertDialogBuilder.Show();

@@ -105,11 +105,9 @@ namespace SolleTec.Droid
                 {
                     AndHUD.Shared.Show(this, "Please Wait...Generating Secure Shares", -1, MaskType.Clear, default(TimeSpan?));
 
-                    byte[] fetchImageBytes;
                     var imageBytes = await App.Resolve<IImageService>().GetByteArrayFromImage(redfilepath);
-                    fetchImageBytes = imageBytes;
                     App.Resolve<ISolleTecRestService>().GenerateSharesComplete += ServiceAccess_GenerateSharesComplete;
-                    App.Resolve<ISolleTecRestService>().GenerateShares(fetchImageBytes);
+                    App.Resolve<ISolleTecRestService>().GenerateShares(imageBytes);
                 }
                 else
                 {
@@ -219,9 +217,7 @@ namespace SolleTec.Droid
                                     VCBinary visualCryptBinary = new VCBinary(50);
                                     var sharesList = new byte[2][];
                                     sharesList = visualCryptBinary.CreateShares(hashValue, 2);
-                                    var share0 = sharesList[0];
-
-                                    fetchsamplefromShares = share0;
+                                    fetchsamplefromShares = sharesList[0];
 
 
                                 }
