@@ -347,7 +347,7 @@ namespace StandIn
 
         // ---------------- commands ----------------
 
-        /// <summary>Runs one command as PLAN.md lists them, lets the UI settle, and returns the screen
+        /// <summary>Runs one command (the README lists them), lets the UI settle, and returns the screen
         /// (preceded by the command's complaint, if it had one).</summary>
         public string Run(string command)
         {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace SolleTec.Tests
 {
-    // Jobs 11-14 and the help pager: linked accounts, logs, transaction details, info page.
+    // Linked accounts, logs, transaction details, the info page and the help pager.
     public class AccountsAndLogsTests
     {
         static readonly DateTime Today = DateTime.Today;

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SolleTec.Tests
 {
-    // Jobs 3 and 4: enrolment by photo and by signature on a new install in enterprise mode.
+    // Enrolment by photo and by signature on a new install in enterprise mode.
     public class EnrolTests
     {
         static Phone Enterprise(string host, int cameras = 2)

@@ -83,7 +83,7 @@ namespace SolleTec.Tests
             Resolve("SharedClient.DataLayer").AddApplnAccount(a).Wait();
         }
 
-        // Linked as the Activation job leaves it: approved at the server for this device, and kept here.
+        // Linked as approving an Activation code leaves it: approved at the server for this device, and kept here.
         public void Link(string user, string account)
         {
             Server.Call<bool>("/api/authenticator/solletec/approve",

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace SolleTec.Tests
 {
-    // Job 15: push registration, messages, their notifications' actions and taps.
+    // Push registration, messages, their notifications' actions and taps.
     public class PushTests
     {
         static readonly HttpClient http = new HttpClient();

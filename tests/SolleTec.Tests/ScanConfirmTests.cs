@@ -12,7 +12,7 @@ using Xunit;
 
 namespace SolleTec.Tests;
 
-// Jobs 5 to 10: scanning a code, linking an account, login, payment and transfer approval, the PIN.
+// Scanning a code, linking an account, login, payment and transfer approval, the PIN.
 public class ScanConfirmTests
 {
 
@@ -37,7 +37,7 @@ public class ScanConfirmTests
     static List<string> Log(Phone p) => ((IEnumerable<dynamic>)p.Resolve("SharedClient.DataLayer").TransactionList)
         .Select(t => (string)t.AccountName + ": " + (string)t.TransactionMessage).ToList();
 
-    // Enrolled, with the user's account linked here and at the server (as job 6 leaves it).
+    // Enrolled, with the user's account linked here and at the server (as linking an account leaves it).
     static Phone Linked(string user)
     {
         var p = Phone.Enrolled();

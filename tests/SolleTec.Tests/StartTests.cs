@@ -4,7 +4,7 @@ using Xunit;
 
 namespace SolleTec.Tests
 {
-    // Jobs 1 and 2: the start, and the server mode chosen on a new install.
+    // The start, and the server mode chosen on a new install.
     public class StartTests
     {
         [Fact]
